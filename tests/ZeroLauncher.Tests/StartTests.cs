@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Common;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace ZeroLauncher.Tests
+{
+    [Collection("api")]
+    public class StartTests
+    {
+        [Fact]
+        public void LoadingGivesTheLauncherDataTheThemeTheTextsAndTheBanners()
+        {
+            Assert.Equal(2, Bootstrapper.GetLocalValue("data.version", 0));
+            Assert.Equal("http://localhost:5080/files/patches/", Bootstrapper.FallbackServerUrl);
+            Assert.Equal(1000, Bootstrapper.GetRemoteValue("frm_home.width", 0));
+            Assert.Equal("en", Bootstrapper.Language);
+            Assert.Equal("Ready to play.", Bootstrapper.GetLocalizedText("all_ok"));
+            Assert.Equal("no_such_text", Bootstrapper.GetLocalizedText("no_such_text"));
+
+            Assert.Equal(2, Bootstrapper.Servers.Count);
+            foreach (JToken banner in Bootstrapper.Servers)
+                Assert.True(File.Exists((string)banner["url_img"]), (string)banner["url_img"]);
+        }
+
+        [Fact]
+        public async Task LoadingWithTheApiUnreachableFailsAndSaysWhy()
+        {
+            string authPath = Path.Combine(Bootstrapper.InstallDirectory, "auth.json");
+            string auth = File.ReadAllText(authPath);
+            try
+            {
+                File.WriteAllText(authPath, auth.Replace("localhost:5080", "localhost:5089"));
+                Exception error = await Assert.ThrowsAnyAsync<Exception>(Bootstrapper.LoadAsync);
+                Assert.False(string.IsNullOrWhiteSpace(error.Message));
+            }
+            finally
+            {
+                File.WriteAllText(authPath, auth);
+                await Bootstrapper.LoadAsync();
+            }
+        }
+
+        [Fact]
+        public void LookupsFollowDottedPathsAndFallBackToTheDefault()
+        {
+            Assert.True(Bootstrapper.GetRemoteValue("frm_home.controls.lbl_cs_status.show", false));
+            Assert.Equal("#66FF66", Bootstrapper.GetRemoteValue("frm_home.controls.lbl_cs_status.font_color_on", "#000000"));
+            Assert.Equal(400, Bootstrapper.GetRemoteValue("frm_home.no_such_key", 400));
+            Assert.Equal(7, Bootstrapper.GetRemoteValue("frm_home.width.deeper", 7));
+            Assert.Equal("1", Bootstrapper.GetLocalValue("data.serverfiles_type", "2"));
+            Assert.Equal("fallback", Bootstrapper.GetTokenValue(new JObject(), "msg", "fallback"));
+        }
+
+        [Fact]
+        public void AJObjectComesBackAsTheLiveObject()
+        {
+            JObject controls = Bootstrapper.GetRemoteValue("frm_home.controls", (JObject)null);
+            Assert.Same(Bootstrapper.RemoteConfig["frm_home"]["controls"], controls);
+        }
+    }
+}
