@@ -15,7 +15,7 @@ namespace ZeroLauncher.Tests
         {
             Assert.Equal(2, Bootstrapper.GetLocalValue("data.version", 0));
             Assert.Equal("http://localhost:5080/files/patches/", Bootstrapper.FallbackServerUrl);
-            Assert.Equal(1000, Bootstrapper.GetRemoteValue("frm_home.width", 0));
+            Assert.Equal(1280, Bootstrapper.GetRemoteValue("frm_home.width", 0));
             Assert.Equal("en", Bootstrapper.Language);
             Assert.Equal("Ready to play.", Bootstrapper.GetLocalizedText("all_ok"));
             Assert.Equal("no_such_text", Bootstrapper.GetLocalizedText("no_such_text"));

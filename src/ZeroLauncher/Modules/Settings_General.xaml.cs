@@ -381,7 +381,7 @@ namespace ZeroLauncher.Modules
         // SAVE CONFIGS
         private void Save_config_general()
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software\\Webzen\\Mu\\Config", true);
+            RegistryKey rk = Registry.CurrentUser.CreateSubKey("Software\\Webzen\\Mu\\Config");
             rk.SetValue("ID", txt_user.Text, RegistryValueKind.ExpandString);
             rk.SetValue("Resolution", txt_resolution.SelectedValue, RegistryValueKind.DWord);
             if ((bool)Color_32.IsChecked)
