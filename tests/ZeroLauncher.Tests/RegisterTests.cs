@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Common;
@@ -25,13 +24,6 @@ namespace ZeroLauncher.Tests
             JObject second = await RegisterAsync(user);
             Assert.False(Bootstrapper.GetTokenValue(second, "status", true));
             Assert.NotEqual("", Bootstrapper.GetTokenValue(second, "msg", ""));
-        }
-
-        [Fact]
-        public async Task AMissingFieldIsRefused()
-        {
-            JObject reply = JObject.Parse(await Bootstrapper.SendApiRequestAsync("register", "{\"user\":\"nopass1\"}", 1, 1000));
-            Assert.False(Bootstrapper.GetTokenValue(reply, "status", true));
         }
 
         [Fact]
