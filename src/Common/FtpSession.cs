@@ -97,7 +97,7 @@ namespace Common
                 : null;
         }
 
-        public async Task UploadFileAsync(string remoteRelativePath, string localFilePath, long? expectedSize, Func<long, long, Task> progressCallback)
+        public async Task DownloadFileAsync(string remoteRelativePath, string localFilePath, long? expectedSize, Func<long, long, Task> progressCallback)
         {
             await LoginAsync();
 

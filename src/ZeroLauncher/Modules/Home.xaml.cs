@@ -94,7 +94,7 @@ namespace ZeroLauncher.Modules
 
         private void Update_ThisControls()
         {
-            foreach (var item in Bootstrapper.GetRemoteValue("frm_home.controls", (JObject)null))
+            foreach (var item in Bootstrapper.GetRemoteValue("frm_home.controls", new JObject()))
             {
                 var name = item.Key;
                 var control = (JObject)item.Value;
@@ -206,13 +206,13 @@ namespace ZeroLauncher.Modules
             }
 
             if (Bootstrapper.GetLocalValue("data.url_link1", "#") == "" || Bootstrapper.GetLocalValue("data.url_link1", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"]).Remove("btn_link1");
+                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_link1");
             if (Bootstrapper.GetLocalValue("data.url_link2", "#") == "" || Bootstrapper.GetLocalValue("data.url_link2", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"]).Remove("btn_link2");
+                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_link2");
             if (Bootstrapper.GetLocalValue("data.url_link3", "#") == "" || Bootstrapper.GetLocalValue("data.url_link3", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"]).Remove("btn_link3");
+                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_link3");
             if (Bootstrapper.GetLocalValue("data.url_link4", "#") == "" || Bootstrapper.GetLocalValue("data.url_link4", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"]).Remove("btn_link4");
+                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_link4");
             if (!Bootstrapper.GetLocalValue("data.chat_enable", false))
                 btn_chat.Visibility = Visibility.Hidden;
             lbl_winmode.Content = Bootstrapper.GetLocalizedText("home_winmode");
@@ -239,7 +239,7 @@ namespace ZeroLauncher.Modules
             Title = Bootstrapper.GetLocalValue("data.title", "ZeroLauncher");
             Update_ThisControls();
             if (Bootstrapper.GetLocalValue("data.url_web", "#") == "" || Bootstrapper.GetLocalValue("data.url_web", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"]).Remove("btn_web");
+                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_web");
             if (!Bootstrapper.GetLocalValue("data.register_enable", false))
                 btn_register.Visibility = Visibility.Hidden;
             if (!Bootstrapper.GetLocalValue("data.banners_enabled", false))
@@ -310,7 +310,7 @@ namespace ZeroLauncher.Modules
                 descargas_upd_total = 0;
                 descargas_upd_completas = 0;
                 int version_api = Bootstrapper.GetLocalValue("data.version", 0);
-                int version_local = Convert.ToInt32(Bootstrapper.ReadTextFile(Path.Combine(Bootstrapper.InstallDirectory, "version.zr"), ""));
+                int version_local = Convert.ToInt32(Bootstrapper.ReadTextFile(Path.Combine(Bootstrapper.InstallDirectory, "version.zr"), "0"));
                 if (version_api > version_local)
                 {
                     if (Bootstrapper.IsFileOpen(Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetLocalValue("data.main_name", "Main.exe"))))
@@ -417,10 +417,12 @@ namespace ZeroLauncher.Modules
                     catch (UnauthorizedAccessException ex)
                     {
                         Console.WriteLine("Acceso denegado al archivo: " + ex.Message);
+                        throw;
                     }
                     catch (IOException ex)
                     {
                         Console.WriteLine("Error de E/S al acceder al archivo: " + ex.Message);
+                        throw;
                     }
                 }
             }
@@ -716,7 +718,7 @@ namespace ZeroLauncher.Modules
             {
                 FtpSession ftpClient = await GetOrCreateFtpUpdateClientAsync();
                 long? totalSize = knownSize ?? await ftpClient.GetFileSizeAsync(relativeDownloadPath);
-                await ftpClient.UploadFileAsync(relativeDownloadPath, destinationPath, totalSize,
+                await ftpClient.DownloadFileAsync(relativeDownloadPath, destinationPath, totalSize,
                     async (bytesReceived, totalBytesExpected) =>
                     {
                         int percent = (int)((bytesReceived * 100) / totalBytesExpected);
@@ -1080,7 +1082,7 @@ namespace ZeroLauncher.Modules
         private void Btn_winmode_Click(object sender, RoutedEventArgs e)
         {
             Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            if (Bootstrapper.GetLocalValue("data.serverfiles_type", "2") == "2")
+            if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") == "2")
                 Bootstrapper.WriteSettingsEntry("WindowMode", Convert.ToInt32(btn_winmode.IsChecked).ToString());
             else
                 Registry.SetValue("HKEY_CURRENT_USER\\Software\\Webzen\\Mu\\Config",
