@@ -21,6 +21,7 @@ namespace Common
         private StreamReader _reader;
         private StreamWriter _writer;
         private bool _isDisposed;
+        private bool _isSignedIn;
 
         public FtpSession(string host, int port, string user, string pass, string rootPath)
         {
@@ -36,10 +37,12 @@ namespace Common
         {
             ThrowIfDisposed();
 
-            // Every public operation calls this first. A live connection skips the whole sign-in,
-            // so repeat calls are cheap.
-            if (_client == null || !_client.Connected)
+            // Every public operation calls this first. A live, signed-in connection skips the whole
+            // sign-in, so repeat calls are cheap. One whose sign-in failed is dropped and made anew.
+            if (!_isSignedIn || _client == null || !_client.Connected)
             {
+                _isSignedIn = false;
+                _client?.Close();
                 _client = new TcpClient();
                 await _client.ConnectAsync(_host, _port);
                 _stream = _client.GetStream();
@@ -60,8 +63,10 @@ namespace Common
                 response = await SendCommandAsync(StringTable.Text271() + _user);
                 EnsureCommand(response, 230, 331);
 
-                response = await SendCommandAsync(StringTable.Text272() + _pass);
-                // Only 230 counts as a successful password. Any other code is reported as a
+                // A 230 to the user command needs no password.
+                if (response.Code == 331)
+                    response = await SendCommandAsync(StringTable.Text272() + _pass);
+                // Only 230 counts as a successful sign-in. Any other code is reported as a
                 // sign-in failure.
                 if (response.Code != 230)
                 {
@@ -70,6 +75,7 @@ namespace Common
 
                 response = await SendCommandAsync(StringTable.Text273());
                 EnsurePositiveCompletion(response);
+                _isSignedIn = true;
             }
         }
 
@@ -105,8 +111,18 @@ namespace Common
             // already exists when the server starts sending data.
             var dataClient = await OpenPassiveConnectionAsync();
             var remotePath = NormalizeRemotePath(remoteRelativePath);
-            var response = await SendCommandAsync(StringTable.Text269() + remotePath);
-            EnsurePositivePreliminary(response);
+            FtpReply response;
+            try
+            {
+                response = await SendCommandAsync(StringTable.Text269() + remotePath);
+                EnsurePositivePreliminary(response);
+            }
+            catch
+            {
+                // A rejected transfer leaves the data connection unused; it is closed here.
+                dataClient.Close();
+                throw;
+            }
 
             // Reads the data connection to its end into the local file. The loop ends only when
             // the server closes the data connection.
