@@ -17,7 +17,7 @@ namespace ZeroLauncher.Modules {      public partial class Register : Window {pr
           }
 private void Update_ThisControls() {
      // Each key must match an element's x:Name. Keys that name no element are skipped.
-     var controls = Bootstrapper.GetRemoteValue<JObject>("frm_register.controls", null);
+     var controls = Bootstrapper.GetRemoteValue("frm_register.controls", new JObject());
           foreach (var control in controls) {                   string controlName = control.Key;
                JObject controlObj = (JObject)control.Value;  FrameworkElement element = FindName(controlName) as FrameworkElement;if (element == null) continue;
                       // "show": false hides the element but keeps its layout space, and skips
@@ -79,6 +79,7 @@ StringBuilder sb = new StringBuilder();
 sb.Append("{");
 sb.Append("\"user\":\"" + txt_user.Text + "\",");
 sb.Append("\"pass\":\"" + txt_pass.Text + "\",");
+sb.Append("\"pid\":\"" + txt_pid.Text + "\",");
 sb.Append("\"email\":\"" + txt_email.Text + "\"");       sb.Append("}");     var sbStr = sb.ToString();
    // The parsed reply replaces the shared OptionsConfig. A reply that isn't JSON throws here and
    // ends in the error box.

@@ -41,7 +41,7 @@ namespace ZeroLauncher.Modules
         private void Update_ThisControls()
         {
             // controles (btn) //////////////////////////////////////////////////
-            var controls = Bootstrapper.GetRemoteValue<JObject>("frm_settings.controls", null);
+            var controls = Bootstrapper.GetRemoteValue("frm_settings.controls", new JObject());
             foreach (var control in controls)
             {
                 var controlName = control.Key;
@@ -381,7 +381,7 @@ namespace ZeroLauncher.Modules
         // SAVE CONFIGS
         private void Save_config_general()
         {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey("Software\\Webzen\\Mu\\Config");
+            using RegistryKey rk = Registry.CurrentUser.CreateSubKey("Software\\Webzen\\Mu\\Config");
             rk.SetValue("ID", txt_user.Text, RegistryValueKind.ExpandString);
             rk.SetValue("Resolution", txt_resolution.SelectedValue, RegistryValueKind.DWord);
             if ((bool)Color_32.IsChecked)
@@ -396,8 +396,8 @@ namespace ZeroLauncher.Modules
             {
                 try
                 {
-                    File.Copy(Path.Combine(Bootstrapper.InstallDirectory, "opengl", "opengl32.dll"), Path.Combine(Bootstrapper.BaseDirectory, "opengl32.dll"));
-                    File.Copy(Path.Combine(Bootstrapper.InstallDirectory, "opengl", "QeffectsGL.ini"), Path.Combine(Bootstrapper.BaseDirectory, "QeffectsGL.ini"));
+                    File.Copy(Path.Combine(Bootstrapper.InstallDirectory, "opengl", "opengl32.dll"), Path.Combine(Bootstrapper.BaseDirectory, "opengl32.dll"), true);
+                    File.Copy(Path.Combine(Bootstrapper.InstallDirectory, "opengl", "QeffectsGL.ini"), Path.Combine(Bootstrapper.BaseDirectory, "QeffectsGL.ini"), true);
                 }
                 catch { }
             }
