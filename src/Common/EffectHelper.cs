@@ -110,7 +110,7 @@ namespace Common
                 return;
             }
             BitmapImage bitmap = LoadBitmap(path);
-            string extension = Path.GetExtension(path).ToLower();
+            string extension = Path.GetExtension(fileName).ToLower();
             System.Windows.Controls.Image image = target as System.Windows.Controls.Image;
             if (image != null)
             {
@@ -652,7 +652,7 @@ namespace Common
             }
             if (left != -1 || top != -1)
             {
-                element.Margin = new System.Windows.Thickness(left, top, 0.0, 0.0);
+                element.Margin = new System.Windows.Thickness(left != -1 ? left : element.Margin.Left, top != -1 ? top : element.Margin.Top, 0.0, 0.0);
             }
             if (maxWidth != -1)
             {
