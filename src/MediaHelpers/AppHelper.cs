@@ -156,7 +156,9 @@ namespace MediaHelpers
             using (MemoryStream ms = new MemoryStream(DataToDecrypt))
             using (CryptoStream cs = new CryptoStream(ms, ctDecrypt, CryptoStreamMode.Read))
             {
-                int bytesRead = cs.Read(cipher, 0, cipher.Length);
+                int bytesRead = 0, read;
+                while ((read = cs.Read(cipher, bytesRead, cipher.Length - bytesRead)) > 0)
+                    bytesRead += read;
                 return Encoding.UTF8.GetString(cipher, 0, bytesRead);
             }
         }
@@ -215,7 +217,8 @@ namespace MediaHelpers
         {
             try
             {
-                return Registry.CurrentUser.OpenSubKey(StringTable.Resource216(), true).GetValue(key, def).ToString();
+                using (RegistryKey config = Registry.CurrentUser.OpenSubKey(StringTable.Resource216()))
+                    return config.GetValue(key, def).ToString();
             }
             catch
             {
@@ -268,7 +271,7 @@ namespace MediaHelpers
                 if (System.IO.File.Exists(path))
                 {
                     StringBuilder stringBuilder = new StringBuilder(2048);
-                    GetPrivateProfileString(Section, Key, Value, stringBuilder, 255, path);
+                    GetPrivateProfileString(Section, Key, Value, stringBuilder, stringBuilder.Capacity, path);
                     if(stringBuilder != null)
                     {
                         if (splt)
@@ -474,7 +477,7 @@ namespace MediaHelpers
                 {
                     if (!string.IsNullOrWhiteSpace(line))
                     {
-                        var splitIndex = line.Split(':');
+                        var splitIndex = line.Split(new[] { ':' }, 2);
                         if (splitIndex.Length == 2)
                         {
                             string keyFromFile = splitIndex[0].Trim();
@@ -497,14 +500,14 @@ namespace MediaHelpers
         {
             string filePath = Path.Combine(BaseDirectory, StringTable.Resource238());
 
-            List<string> lines = new List<string>(File.ReadAllLines(filePath));
+            List<string> lines = File.Exists(filePath) ? new List<string>(File.ReadAllLines(filePath)) : new List<string>();
             bool keyFound = false;
 
             for (int i = 0; i < lines.Count; i++)
             {
                 if (!string.IsNullOrWhiteSpace(lines[i]))
                 {
-                    var splitIndex = lines[i].Split(':');
+                    var splitIndex = lines[i].Split(new[] { ':' }, 2);
                     if (splitIndex.Length == 2 && splitIndex[0].Trim() == Key)
                     {
                         lines[i] = Key + StringTable.Resource239() + trans;

@@ -74,7 +74,7 @@ namespace MediaHelpers
             if (height != -1)
                 element.Height = height;
             if (left != -1 || top != -1)
-                element.Margin = new Thickness(left, top, 0, 0);
+                element.Margin = new Thickness(left != -1 ? left : element.Margin.Left, top != -1 ? top : element.Margin.Top, 0, 0);
             if (maxWidth != -1)
                 element.MaxWidth = maxWidth;
         }
