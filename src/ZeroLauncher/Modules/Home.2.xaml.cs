@@ -462,7 +462,7 @@ namespace ZeroLauncher.Modules
 					
 					foreach (var resultado in registro)
 					{
-						SetStatus(string.Concat(AppHelper.Translate(StringTable.Resource316()), resultado.Key));
+						SetStatus(string.Format(AppHelper.Translate(StringTable.Resource316()), resultado.Key));
 						
 						var newfilegz = resultado.Key.ToString().Replace(StringTable.Resource230(), StringTable.Resource65());
 						var cacheFile = System.IO.Path.Combine(AppHelper.BaseDirectory, resultado.Key.ToString());
@@ -536,7 +536,8 @@ namespace ZeroLauncher.Modules
 				
 				//CHECK Version
 				var servidor_gameversion = Convert.ToInt32((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource319()]);
-				var local_version_game = Convert.ToInt32(AppHelper.ReadAllText(System.IO.Path.Combine(AppHelper.DataDirectory, StringTable.Resource71())));
+				string local_version_file = System.IO.Path.Combine(AppHelper.DataDirectory, StringTable.Resource71());
+				var local_version_game = System.IO.File.Exists(local_version_file) ? Convert.ToInt32(AppHelper.ReadAllText(local_version_file)) : 0;
 
 				if (servidor_gameversion > local_version_game)
 				{
@@ -671,10 +672,12 @@ namespace ZeroLauncher.Modules
                         catch (UnauthorizedAccessException ex)
                         {
                             Console.WriteLine(StringTable.Resource67() + ex.Message);
+                            throw;
                         }
                         catch (IOException ex)
                         {
                             Console.WriteLine(StringTable.Resource68() + ex.Message);
+                            throw;
                         }
                     }
                 }

@@ -26,7 +26,7 @@ namespace ZeroLauncher.Modules
         /// </summary>
         private void ApplyLayout(DependencyObject root)
         {
-            foreach (KeyValuePair<string, JToken> entry in (JObject)AppHelper.Captions[ZR.Resource86()][ZR.Resource7()])
+            foreach (KeyValuePair<string, JToken> entry in (JObject)AppHelper.Captions[ZR.Resource86()][ZR.Resource7()] ?? new JObject())
             {
                 string name = entry.Key;
                 JObject settings = (JObject)entry.Value;

@@ -400,7 +400,7 @@ namespace ZeroLauncher.Modules
                 ThemeCombo.SelectedIndex = 2;
             }
 
-            RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(StringTable.Resource167(), true);
+            using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(StringTable.Resource167());
 
             // The value name under this machine-wide key is the full executable path. The box
             // shows checked only when such a value exists, whatever its data.
@@ -492,7 +492,7 @@ namespace ZeroLauncher.Modules
 
         private void SaveGeneralSettings()
         {
-            RegistryKey userKey = Registry.CurrentUser.OpenSubKey(StringTable.Resource216(), true);
+            using RegistryKey userKey = Registry.CurrentUser.CreateSubKey(StringTable.Resource216());
 
             userKey.SetValue(StringTable.Resource156(), InstallPathTextBox.Text, RegistryValueKind.ExpandString);
             // SelectedValue is the int code of the chosen entry, stored as a DWord.
@@ -511,12 +511,12 @@ namespace ZeroLauncher.Modules
             {
                 try
                 {
-                    // File.Copy does not overwrite. An existing target throws, the empty catch
-                    // swallows it, and the second copy is skipped whenever the first one threw.
+                    // An existing target is overwritten. The second copy is skipped only when the
+                    // first one fails for another reason.
                     File.Copy(Path.Combine(AppHelper.DataDirectory, StringTable.Resource217(), StringTable.Resource159()),
-                        Path.Combine(AppHelper.BaseDirectory, StringTable.Resource159()));
+                        Path.Combine(AppHelper.BaseDirectory, StringTable.Resource159()), true);
                     File.Copy(Path.Combine(AppHelper.DataDirectory, StringTable.Resource217(), StringTable.Resource160()),
-                        Path.Combine(AppHelper.BaseDirectory, StringTable.Resource160()));
+                        Path.Combine(AppHelper.BaseDirectory, StringTable.Resource160()), true);
                 }
                 catch
                 {
@@ -559,7 +559,7 @@ namespace ZeroLauncher.Modules
 
             if (RegistryCheck.IsChecked.GetValueOrDefault())
             {
-                RegistryKey machineKey = Registry.LocalMachine.OpenSubKey(StringTable.Resource167(), true);
+                using RegistryKey machineKey = Registry.LocalMachine.OpenSubKey(StringTable.Resource167(), true);
                 if (machineKey != null)
                 {
                     // An existing value is left as it is, so its data is never replaced here.
@@ -581,8 +581,8 @@ namespace ZeroLauncher.Modules
                     // does not take effect.
                     try
                     {
-                        Registry.LocalMachine.CreateSubKey(StringTable.Resource167())
-                            .SetValue(ExecutablePath, StringTable.Resource218(), RegistryValueKind.String);
+                        using (RegistryKey createdKey = Registry.LocalMachine.CreateSubKey(StringTable.Resource167()))
+                            createdKey.SetValue(ExecutablePath, StringTable.Resource218(), RegistryValueKind.String);
                     }
                     catch (Exception)
                     {
@@ -591,7 +591,7 @@ namespace ZeroLauncher.Modules
             }
             else
             {
-                RegistryKey machineKey = Registry.LocalMachine.OpenSubKey(StringTable.Resource167(), true);
+                using RegistryKey machineKey = Registry.LocalMachine.OpenSubKey(StringTable.Resource167(), true);
                 // Removes the value only when it is present, so unchecking never creates the
                 // subkey.
                 if (machineKey != null && machineKey.GetValue(ExecutablePath) != null)
