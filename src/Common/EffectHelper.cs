@@ -99,7 +99,7 @@ namespace Common
         public static void ShowImage(object target, string fileName, bool isFullPath = false, bool skipEncryption = false)
         {
             bool encrypted = Bootstrapper.GetLocalValue<bool>(StringTable.Text004(), false);
-            string combinedPath = encrypted && !skipEncryption ? Path.Combine(Bootstrapper.ModuleFileTwo, fileName) : Path.Combine(Bootstrapper.ModuleFileOne, fileName);
+            string combinedPath = encrypted && !skipEncryption ? Path.Combine(Bootstrapper.EncryptedImagesDirectory, fileName) : Path.Combine(Bootstrapper.ImagesDirectory, fileName);
             string path = isFullPath ? fileName : combinedPath;
             if (encrypted && !skipEncryption)
             {
@@ -131,7 +131,7 @@ namespace Common
 
         public static void PlayVideo(MediaElement player, string fileName, bool isFullPath = false)
         {
-            string path = isFullPath ? fileName : Path.Combine(Bootstrapper.ModulesDirectory, fileName);
+            string path = isFullPath ? fileName : Path.Combine(Bootstrapper.VideosDirectory, fileName);
             if (!File.Exists(path))
             {
                 return;

@@ -253,9 +253,9 @@ namespace MediaHelpers
             return false;
         }
 
-        public static bool MatchesPattern(string url) {
-            Regex urlRx = new Regex(StringTable.Resource231(), RegexOptions.IgnoreCase);
-            return urlRx.IsMatch(url);
+        public static bool IsValidEmail(string email) {
+            Regex emailRx = new Regex(StringTable.Resource231(), RegexOptions.IgnoreCase);
+            return emailRx.IsMatch(email);
         }
 
         public static string GenerateRandomString(int length)

@@ -44,12 +44,12 @@ namespace ZeroLauncher.Tests
         }
 
         [Fact]
-        public void MatchesPatternTakesWellFormedAddressesOnly()
+        public void IsValidEmailTakesWellFormedAddressesOnly()
         {
-            Assert.True(Bootstrapper.MatchesPattern("player.one@mail.example.com"));
-            Assert.False(Bootstrapper.MatchesPattern("player.example.com"));
-            Assert.False(Bootstrapper.MatchesPattern("player@example"));
-            Assert.False(Bootstrapper.MatchesPattern("pla\"yer@example.com"));
+            Assert.True(Bootstrapper.IsValidEmail("player.one@mail.example.com"));
+            Assert.False(Bootstrapper.IsValidEmail("player.example.com"));
+            Assert.False(Bootstrapper.IsValidEmail("player@example"));
+            Assert.False(Bootstrapper.IsValidEmail("pla\"yer@example.com"));
         }
 
         [Fact]

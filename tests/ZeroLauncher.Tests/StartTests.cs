@@ -14,14 +14,14 @@ namespace ZeroLauncher.Tests
         public void LoadingGivesTheLauncherDataTheThemeTheTextsAndTheBanners()
         {
             Assert.Equal(2, Bootstrapper.GetLocalValue("data.version", 0));
-            Assert.Equal("http://localhost:5080/files/patches/", Bootstrapper.FallbackServerUrl);
+            Assert.Equal("http://localhost:5080/files/patches/", Bootstrapper.PatchesUrl);
             Assert.Equal(1280, Bootstrapper.GetRemoteValue("frm_home.width", 0));
             Assert.Equal("en", Bootstrapper.Language);
             Assert.Equal("Ready to play.", Bootstrapper.GetLocalizedText("all_ok"));
             Assert.Equal("no_such_text", Bootstrapper.GetLocalizedText("no_such_text"));
 
-            Assert.Equal(2, Bootstrapper.Servers.Count);
-            foreach (JToken banner in Bootstrapper.Servers)
+            Assert.Equal(2, Bootstrapper.Banners.Count);
+            foreach (JToken banner in Bootstrapper.Banners)
                 Assert.True(File.Exists((string)banner["url_img"]), (string)banner["url_img"]);
         }
 

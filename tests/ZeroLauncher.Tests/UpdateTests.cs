@@ -35,9 +35,9 @@ namespace ZeroLauncher.Tests
         {
             JToken plain = JToken.Parse("\"abc\"");
             JToken withSize = JToken.Parse("{\"hash\": \"def\", \"size\": 69}");
-            Assert.Equal("abc", Bootstrapper.GetTokenString(plain));
+            Assert.Equal("abc", Bootstrapper.GetFileHash(plain));
             Assert.Null(Bootstrapper.GetFileSize(plain));
-            Assert.Equal("def", Bootstrapper.GetTokenString(withSize));
+            Assert.Equal("def", Bootstrapper.GetFileHash(withSize));
             Assert.Equal(69L, Bootstrapper.GetFileSize(withSize));
         }
 
@@ -60,8 +60,8 @@ namespace ZeroLauncher.Tests
             Assert.Equal("1.1 GB", Bootstrapper.FormatFileSize(1181116006));
         }
 
-        /// <summary>The file check's data: each file the crc list names, fetched from SessionKey as Home
-        /// fetches it, passes VerifyFileHash, and the patch for data.version is served at FallbackServerUrl.</summary>
+        /// <summary>The file check's data: each file the crc list names, fetched from CrcUrl as Home
+        /// fetches it, passes VerifyFileHash, and the patch for data.version is served at PatchesUrl.</summary>
         [Fact]
         public async Task TheCrcListAndThePatchAreServedWhereHomeLooks()
         {
@@ -71,14 +71,14 @@ namespace ZeroLauncher.Tests
                 {
                     string path = Path.Combine(Bootstrapper.BaseDirectory, entry.Key);
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    byte[] file = await http.GetByteArrayAsync(Bootstrapper.SessionKey + entry.Key);
+                    byte[] file = await http.GetByteArrayAsync(Bootstrapper.CrcUrl + entry.Key);
                     File.WriteAllBytes(path, file);
-                    Assert.True(Bootstrapper.VerifyFileHash(entry.Key, Bootstrapper.GetTokenString(entry.Value)), entry.Key);
+                    Assert.True(Bootstrapper.VerifyFileHash(entry.Key, Bootstrapper.GetFileHash(entry.Value)), entry.Key);
                     Assert.Equal(Bootstrapper.GetFileSize(entry.Value) ?? file.Length, file.Length);
                 }
 
                 int version = Bootstrapper.GetLocalValue("data.version", 0);
-                byte[] patch = await http.GetByteArrayAsync(Bootstrapper.FallbackServerUrl + $"patch_{version}.zip");
+                byte[] patch = await http.GetByteArrayAsync(Bootstrapper.PatchesUrl + $"patch_{version}.zip");
                 Assert.NotEmpty(patch);
             }
         }

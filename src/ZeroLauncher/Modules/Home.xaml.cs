@@ -84,7 +84,7 @@ namespace ZeroLauncher.Modules
                 string userDataFolder = Path.Combine(Path.GetTempPath(), "ZeroLauncherWebView");
                 var env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
                 await zero_navegador.EnsureCoreWebView2Async(env);
-                zero_navegador.Source = new Uri(Bootstrapper.ApiKey);
+                zero_navegador.Source = new Uri(Bootstrapper.NewsUrl);
             }
             catch (Exception ex)
             {
@@ -447,7 +447,7 @@ namespace ZeroLauncher.Modules
                 foreach (var item in crcSection)
                 {
                     string fileName = item.Key.ToString();
-                    string expectedCrc = Bootstrapper.GetTokenString(item.Value);
+                    string expectedCrc = Bootstrapper.GetFileHash(item.Value);
                     if (!Bootstrapper.VerifyFileHash(fileName, expectedCrc))
                     {
                         descargas_crc_total++;
@@ -664,7 +664,7 @@ namespace ZeroLauncher.Modules
 
         private async Task DownloadTransportFileAsync(string relativeDownloadPath, string destinationPath, string displayName, bool isCrc, long? knownSize = null)
         {
-            if (Bootstrapper.IsPrimaryChannel())
+            if (Bootstrapper.IsFtpEnabled())
             {
                 await DownloadFileViaFtpAsync(relativeDownloadPath, destinationPath, displayName, isCrc, knownSize);
             }
@@ -740,7 +740,7 @@ namespace ZeroLauncher.Modules
                 return ftpUpdateClient;
             ftpUpdateClient = new FtpSession(
                 Bootstrapper.GetLocalValue("data.ftp_server", string.Empty),
-                Bootstrapper.GetPort(),
+                Bootstrapper.GetFtpPort(),
                 Bootstrapper.GetLocalValue("data.ftp_user", string.Empty),
                 Bootstrapper.GetLocalValue("data.ftp_pass", string.Empty),
                 Bootstrapper.GetLocalValue("data.ftp_path", string.Empty));
@@ -762,12 +762,12 @@ namespace ZeroLauncher.Modules
             string webRelativePath = relativeDownloadPath.Replace("\\", "/").TrimStart('/');
             if (webRelativePath.StartsWith("patchs/", StringComparison.OrdinalIgnoreCase))
             {
-                return Bootstrapper.FallbackServerUrl + webRelativePath.Substring("patchs/".Length);
+                return Bootstrapper.PatchesUrl + webRelativePath.Substring("patchs/".Length);
             }
 
             if (webRelativePath.StartsWith("crc/protect/", StringComparison.OrdinalIgnoreCase))
             {
-                return Bootstrapper.SessionKey + webRelativePath.Substring("crc/protect/".Length);
+                return Bootstrapper.CrcUrl + webRelativePath.Substring("crc/protect/".Length);
             }
 
             throw new InvalidOperationException("Unsupported HTTP update path: " + relativeDownloadPath);
@@ -842,7 +842,7 @@ namespace ZeroLauncher.Modules
         {
             try
             {
-                string item = (string)Bootstrapper.Servers[ctr - 1]["url_img"];
+                string item = (string)Bootstrapper.Banners[ctr - 1]["url_img"];
                 EffectHelper.FadeInImage(box_banners, item, 500, true);
             }
             catch
@@ -858,7 +858,7 @@ namespace ZeroLauncher.Modules
 
             banner_current = 1;
             int intervalSeconds = Bootstrapper.GetLocalValue("data.banners_time", 5);
-            int banner_total = Bootstrapper.Servers.Count();
+            int banner_total = Bootstrapper.Banners.Count();
 
             banners_running = true;
 
@@ -1075,7 +1075,7 @@ namespace ZeroLauncher.Modules
         private void Btn_chat_Click(object sender, RoutedEventArgs e)
         {
             Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            Bootstrapper.LaunchInstaller(Bootstrapper.GetLocalValue("data.chat_ip", "127.0.0.1"), Bootstrapper.GetLocalValue("data.chat_port_tcp", 4040),
+            Bootstrapper.LaunchChatClient(Bootstrapper.GetLocalValue("data.chat_ip", "127.0.0.1"), Bootstrapper.GetLocalValue("data.chat_port_tcp", 4040),
                 Bootstrapper.GetLocalValue("data.title", "Mu Online"));
         }
 
@@ -1120,7 +1120,7 @@ namespace ZeroLauncher.Modules
                     string multiMainPath = Path.Combine(Bootstrapper.InstallDirectory, "MultiMain.exe");
                     if (!File.Exists(multiMainPath))
                         throw new Exception(string.Format(Bootstrapper.GetLocalizedText("main_noexist"), multiMainPath));
-                    Bootstrapper.LaunchUpdater(Bootstrapper.GetLocalValue("data.multimain_max", 1), Bootstrapper.GetLocalValue("data.main_name", "Main2.exe"),
+                    Bootstrapper.LaunchMultiMain(Bootstrapper.GetLocalValue("data.multimain_max", 1), Bootstrapper.GetLocalValue("data.main_name", "Main2.exe"),
                         Bootstrapper.GetLocalValue("data.chat_ip", "127.0.0.1"), Bootstrapper.GetLocalValue("data.chat_port_tcp", 4040),
                         Bootstrapper.GetLocalValue("data.title", "Mu Online"), Bootstrapper.Language, Bootstrapper.GetLocalValue("data.mutex_name", "ZeroLauncher Premium"));
                 }

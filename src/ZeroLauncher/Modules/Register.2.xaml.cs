@@ -154,7 +154,7 @@ namespace ZeroLauncher.Modules
                 {
                     if (this.EmailBox.Text.Length <= 18)
                     {
-                        if (AppHelper.MatchesPattern(this.LicenseKeyBox.Text))
+                        if (AppHelper.IsValidEmail(this.LicenseKeyBox.Text))
                         {
                             if (this.CaptchaBox.Text.Length >= 6)
                             {

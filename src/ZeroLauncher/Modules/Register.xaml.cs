@@ -72,7 +72,7 @@ private async void Btn_ok_Click(object sender, RoutedEventArgs e) {
 btn_ok.IsEnabled = false;  if (txt_user.Text.Length < 4 || txt_user.Text.Length > 10) throw new Exception(Bootstrapper.GetLocalizedText("register_msg_invalid_user"));
  if (txt_pass.Text.Length < 6 || txt_pass.Text.Length > 10) throw new Exception(Bootstrapper.GetLocalizedText("register_msg_invalid_pass"));
  if (txt_pid.Text.Length < 7 || txt_pid.Text.Length > 18) throw new Exception(Bootstrapper.GetLocalizedText("register_msg_invalid_pid"));
- if (!Bootstrapper.MatchesPattern(txt_email.Text)) throw new Exception(Bootstrapper.GetLocalizedText("register_msg_invalid_email"));
+ if (!Bootstrapper.IsValidEmail(txt_email.Text)) throw new Exception(Bootstrapper.GetLocalizedText("register_msg_invalid_email"));
  // The typed code must equal the shown code exactly.
  if (txt_captcha.Text.Length < 6 || txt_captcha.Text != (string)code_captcha.Content) throw new Exception(Bootstrapper.GetLocalizedText("register_msg_invalid_captcha"));
 StringBuilder sb = new StringBuilder();
@@ -81,9 +81,9 @@ sb.Append("\"user\":\"" + txt_user.Text + "\",");
 sb.Append("\"pass\":\"" + txt_pass.Text + "\",");
 sb.Append("\"pid\":\"" + txt_pid.Text + "\",");
 sb.Append("\"email\":\"" + txt_email.Text + "\"");       sb.Append("}");     var sbStr = sb.ToString();
-   // The parsed reply replaces the shared OptionsConfig. A reply that isn't JSON throws here and
+   // The parsed reply replaces the shared RegisterReply. A reply that isn't JSON throws here and
    // ends in the error box.
-   Bootstrapper.OptionsConfig = JObject.Parse(await Bootstrapper.SendApiRequestAsync("register", sbStr, 1, 1000));  JObject jresult = Bootstrapper.OptionsConfig;
+   Bootstrapper.RegisterReply = JObject.Parse(await Bootstrapper.SendApiRequestAsync("register", sbStr, 1, 1000));  JObject jresult = Bootstrapper.RegisterReply;
 // A missing "status" counts as failure.
 if (Bootstrapper.GetTokenValue<bool>(jresult, "status", false))
 { Bootstrapper.ShowMessageBox("ok", Bootstrapper.GetTokenValue<string>(jresult, "msg", "")); }else

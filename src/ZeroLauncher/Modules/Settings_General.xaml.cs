@@ -296,7 +296,7 @@ namespace ZeroLauncher.Modules
             {
                 txt_lang.SelectedIndex = 2;
             }
-            if (Bootstrapper.IsInstalledInRegistry(Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetLocalValue("data.main_name_dep", "Main2.exe"))))
+            if (Bootstrapper.HasCompatibilityFlag(Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetLocalValue("data.main_name_dep", "Main2.exe"))))
             {
                 txt_autodepp.IsChecked = true;
             }
@@ -426,7 +426,7 @@ namespace ZeroLauncher.Modules
             }
             rk.SetValue("ZeroLauncher_Lang", txt_lang_launcher.Text, RegistryValueKind.ExpandString);
             string dep = Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetLocalValue("data.main_name_dep", "Main2.exe"));
-            bool exist = Bootstrapper.IsInstalledInRegistry(dep);
+            bool exist = Bootstrapper.HasCompatibilityFlag(dep);
             if ((bool)txt_autodepp.IsChecked)
             {
                 if (!exist)
