@@ -53,7 +53,7 @@ namespace Common
         private static BitmapImage LoadBitmap(string path)
         {
             byte[] bytes;
-            if (Bootstrapper.GetLocalValue<bool>(StringTable.Text004(), false) && path.EndsWith(StringTable.Text005()))
+            if (Bootstrapper.GetServerValue<bool>(StringTable.Text004(), false) && path.EndsWith(StringTable.Text005()))
             {
                 bytes = DecryptAes(File.ReadAllBytes(path), (string)Bootstrapper.AuthConfig[StringTable.Text006()]);
             }
@@ -78,7 +78,7 @@ namespace Common
             System.Windows.Controls.Image targetImage = target as System.Windows.Controls.Image;
             if (targetImage != null)
             {
-                bool encrypted = Bootstrapper.GetLocalValue<bool>(StringTable.Text004(), false);
+                bool encrypted = Bootstrapper.GetServerValue<bool>(StringTable.Text004(), false);
                 string resolvedPath = encrypted && !skipEncryption ? path + StringTable.Text005() : path;
                 if (!File.Exists(resolvedPath))
                 {
@@ -98,7 +98,7 @@ namespace Common
 
         public static void ShowImage(object target, string fileName, bool isFullPath = false, bool skipEncryption = false)
         {
-            bool encrypted = Bootstrapper.GetLocalValue<bool>(StringTable.Text004(), false);
+            bool encrypted = Bootstrapper.GetServerValue<bool>(StringTable.Text004(), false);
             string combinedPath = encrypted && !skipEncryption ? Path.Combine(Bootstrapper.EncryptedImagesDirectory, fileName) : Path.Combine(Bootstrapper.ImagesDirectory, fileName);
             string path = isFullPath ? fileName : combinedPath;
             if (encrypted && !skipEncryption)

@@ -13,9 +13,9 @@ namespace ZeroLauncher.Tests
         [Fact]
         public void LoadingGivesTheLauncherDataTheThemeTheTextsAndTheBanners()
         {
-            Assert.Equal(2, Bootstrapper.GetLocalValue("data.version", 0));
+            Assert.Equal(2, Bootstrapper.GetServerValue("data.version", 0));
             Assert.Equal("http://localhost:5080/files/patches/", Bootstrapper.PatchesUrl);
-            Assert.Equal(1280, Bootstrapper.GetRemoteValue("frm_home.width", 0));
+            Assert.Equal(1280, Bootstrapper.GetThemeValue("frm_home.width", 0));
             Assert.Equal("en", Bootstrapper.Language);
             Assert.Equal("Ready to play.", Bootstrapper.GetLocalizedText("all_ok"));
             Assert.Equal("no_such_text", Bootstrapper.GetLocalizedText("no_such_text"));
@@ -46,19 +46,19 @@ namespace ZeroLauncher.Tests
         [Fact]
         public void LookupsFollowDottedPathsAndFallBackToTheDefault()
         {
-            Assert.True(Bootstrapper.GetRemoteValue("frm_home.controls.lbl_cs_status.show", false));
-            Assert.Equal("#66FF66", Bootstrapper.GetRemoteValue("frm_home.controls.lbl_cs_status.font_color_on", "#000000"));
-            Assert.Equal(400, Bootstrapper.GetRemoteValue("frm_home.no_such_key", 400));
-            Assert.Equal(7, Bootstrapper.GetRemoteValue("frm_home.width.deeper", 7));
-            Assert.Equal("1", Bootstrapper.GetLocalValue("data.serverfiles_type", "2"));
+            Assert.True(Bootstrapper.GetThemeValue("frm_home.controls.lbl_cs_status.show", false));
+            Assert.Equal("#66FF66", Bootstrapper.GetThemeValue("frm_home.controls.lbl_cs_status.font_color_on", "#000000"));
+            Assert.Equal(400, Bootstrapper.GetThemeValue("frm_home.no_such_key", 400));
+            Assert.Equal(7, Bootstrapper.GetThemeValue("frm_home.width.deeper", 7));
+            Assert.Equal("1", Bootstrapper.GetServerValue("data.serverfiles_type", "2"));
             Assert.Equal("fallback", Bootstrapper.GetTokenValue(new JObject(), "msg", "fallback"));
         }
 
         [Fact]
         public void AJObjectComesBackAsTheLiveObject()
         {
-            JObject controls = Bootstrapper.GetRemoteValue("frm_home.controls", (JObject)null);
-            Assert.Same(Bootstrapper.RemoteConfig["frm_home"]["controls"], controls);
+            JObject controls = Bootstrapper.GetThemeValue("frm_home.controls", (JObject)null);
+            Assert.Same(Bootstrapper.ThemeConfig["frm_home"]["controls"], controls);
         }
     }
 }

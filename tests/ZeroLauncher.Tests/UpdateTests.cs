@@ -67,7 +67,7 @@ namespace ZeroLauncher.Tests
         {
             using (var http = new HttpClient())
             {
-                foreach (var entry in (JObject)Bootstrapper.LocalConfig["crc"])
+                foreach (var entry in (JObject)Bootstrapper.ServerConfig["crc"])
                 {
                     string path = Path.Combine(Bootstrapper.BaseDirectory, entry.Key);
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -77,7 +77,7 @@ namespace ZeroLauncher.Tests
                     Assert.Equal(Bootstrapper.GetFileSize(entry.Value) ?? file.Length, file.Length);
                 }
 
-                int version = Bootstrapper.GetLocalValue("data.version", 0);
+                int version = Bootstrapper.GetServerValue("data.version", 0);
                 byte[] patch = await http.GetByteArrayAsync(Bootstrapper.PatchesUrl + $"patch_{version}.zip");
                 Assert.NotEmpty(patch);
             }

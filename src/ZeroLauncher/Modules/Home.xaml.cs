@@ -46,9 +46,9 @@ namespace ZeroLauncher.Modules
         {
             this.InitializeComponent();
 
-            var width = Bootstrapper.GetRemoteValue("frm_home.width", 1280);
-            var height = Bootstrapper.GetRemoteValue("frm_home.height", 720);
-            var autoScale = Bootstrapper.GetRemoteValue("autoscale", false);
+            var width = Bootstrapper.GetThemeValue("frm_home.width", 1280);
+            var height = Bootstrapper.GetThemeValue("frm_home.height", 720);
+            var autoScale = Bootstrapper.GetThemeValue("autoscale", false);
 
             if (autoScale)
             {
@@ -94,7 +94,7 @@ namespace ZeroLauncher.Modules
 
         private void Update_ThisControls()
         {
-            foreach (var item in Bootstrapper.GetRemoteValue("frm_home.controls", new JObject()))
+            foreach (var item in Bootstrapper.GetThemeValue("frm_home.controls", new JObject()))
             {
                 var name = item.Key;
                 var control = (JObject)item.Value;
@@ -175,52 +175,52 @@ namespace ZeroLauncher.Modules
         private void BuildHome()
         {
             Background = null;
-            if (Path.GetExtension(Bootstrapper.GetRemoteValue("frm_home.img_back", "")).ToLower() == ".mp4")
+            if (Path.GetExtension(Bootstrapper.GetThemeValue("frm_home.img_back", "")).ToLower() == ".mp4")
             {
-                EffectHelper.ApplyLayout(home_back_video, Bootstrapper.GetRemoteValue("frm_home.back_width", 400),
-                    Bootstrapper.GetRemoteValue("frm_home.back_height", 400), Bootstrapper.GetRemoteValue("frm_home.back_x", 1),
-                    Bootstrapper.GetRemoteValue("frm_home.back_y", 1), -1);
-                EffectHelper.PlayVideo(home_back_video, Bootstrapper.GetRemoteValue("frm_home.img_back", ""), false);
+                EffectHelper.ApplyLayout(home_back_video, Bootstrapper.GetThemeValue("frm_home.back_width", 400),
+                    Bootstrapper.GetThemeValue("frm_home.back_height", 400), Bootstrapper.GetThemeValue("frm_home.back_x", 1),
+                    Bootstrapper.GetThemeValue("frm_home.back_y", 1), -1);
+                EffectHelper.PlayVideo(home_back_video, Bootstrapper.GetThemeValue("frm_home.img_back", ""), false);
             }
             else
             {
-                EffectHelper.ApplyLayout(home_back, Bootstrapper.GetRemoteValue("frm_home.back_width", 400),
-                    Bootstrapper.GetRemoteValue("frm_home.back_height", 400), Bootstrapper.GetRemoteValue("frm_home.back_x", 1),
-                    Bootstrapper.GetRemoteValue("frm_home.back_y", 1), -1);
-                EffectHelper.ShowImage(home_back, Bootstrapper.GetRemoteValue("frm_home.img_back", ""), false, false);
+                EffectHelper.ApplyLayout(home_back, Bootstrapper.GetThemeValue("frm_home.back_width", 400),
+                    Bootstrapper.GetThemeValue("frm_home.back_height", 400), Bootstrapper.GetThemeValue("frm_home.back_x", 1),
+                    Bootstrapper.GetThemeValue("frm_home.back_y", 1), -1);
+                EffectHelper.ShowImage(home_back, Bootstrapper.GetThemeValue("frm_home.img_back", ""), false, false);
             }
 
-            if (Path.GetExtension(Bootstrapper.GetRemoteValue("frm_home.img_front", "")).ToLower() == ".mp4")
+            if (Path.GetExtension(Bootstrapper.GetThemeValue("frm_home.img_front", "")).ToLower() == ".mp4")
             {
-                EffectHelper.ApplyLayout(home_front_video, Bootstrapper.GetRemoteValue("frm_home.front_width", 400),
-                    Bootstrapper.GetRemoteValue("frm_home.front_height", 400),
-                    Bootstrapper.GetRemoteValue("frm_home.front_x", 1), Bootstrapper.GetRemoteValue("frm_home.front_y", 1), -1);
-                EffectHelper.PlayVideo(home_front_video, Bootstrapper.GetRemoteValue("frm_home.img_front", ""), false);
+                EffectHelper.ApplyLayout(home_front_video, Bootstrapper.GetThemeValue("frm_home.front_width", 400),
+                    Bootstrapper.GetThemeValue("frm_home.front_height", 400),
+                    Bootstrapper.GetThemeValue("frm_home.front_x", 1), Bootstrapper.GetThemeValue("frm_home.front_y", 1), -1);
+                EffectHelper.PlayVideo(home_front_video, Bootstrapper.GetThemeValue("frm_home.img_front", ""), false);
             }
             else
             {
-                EffectHelper.ApplyLayout(home_front, Bootstrapper.GetRemoteValue("frm_home.front_width", 400),
-                    Bootstrapper.GetRemoteValue("frm_home.front_height", 400), Bootstrapper.GetRemoteValue("frm_home.front_x", 1),
-                    Bootstrapper.GetRemoteValue("frm_home.front_y", 1), -1);
-                EffectHelper.ShowImage(home_front, Bootstrapper.GetRemoteValue("frm_home.img_front", ""), false, false);
+                EffectHelper.ApplyLayout(home_front, Bootstrapper.GetThemeValue("frm_home.front_width", 400),
+                    Bootstrapper.GetThemeValue("frm_home.front_height", 400), Bootstrapper.GetThemeValue("frm_home.front_x", 1),
+                    Bootstrapper.GetThemeValue("frm_home.front_y", 1), -1);
+                EffectHelper.ShowImage(home_front, Bootstrapper.GetThemeValue("frm_home.img_front", ""), false, false);
             }
 
-            if (Bootstrapper.GetLocalValue("data.url_link1", "#") == "" || Bootstrapper.GetLocalValue("data.url_link1", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_link1");
-            if (Bootstrapper.GetLocalValue("data.url_link2", "#") == "" || Bootstrapper.GetLocalValue("data.url_link2", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_link2");
-            if (Bootstrapper.GetLocalValue("data.url_link3", "#") == "" || Bootstrapper.GetLocalValue("data.url_link3", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_link3");
-            if (Bootstrapper.GetLocalValue("data.url_link4", "#") == "" || Bootstrapper.GetLocalValue("data.url_link4", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_link4");
-            if (!Bootstrapper.GetLocalValue("data.chat_enable", false))
+            if (Bootstrapper.GetServerValue("data.url_link1", "#") == "" || Bootstrapper.GetServerValue("data.url_link1", "#") == "#")
+                ((JObject)Bootstrapper.ThemeConfig["frm_home"]["controls"])?.Remove("btn_link1");
+            if (Bootstrapper.GetServerValue("data.url_link2", "#") == "" || Bootstrapper.GetServerValue("data.url_link2", "#") == "#")
+                ((JObject)Bootstrapper.ThemeConfig["frm_home"]["controls"])?.Remove("btn_link2");
+            if (Bootstrapper.GetServerValue("data.url_link3", "#") == "" || Bootstrapper.GetServerValue("data.url_link3", "#") == "#")
+                ((JObject)Bootstrapper.ThemeConfig["frm_home"]["controls"])?.Remove("btn_link3");
+            if (Bootstrapper.GetServerValue("data.url_link4", "#") == "" || Bootstrapper.GetServerValue("data.url_link4", "#") == "#")
+                ((JObject)Bootstrapper.ThemeConfig["frm_home"]["controls"])?.Remove("btn_link4");
+            if (!Bootstrapper.GetServerValue("data.chat_enable", false))
                 btn_chat.Visibility = Visibility.Hidden;
             lbl_winmode.Content = Bootstrapper.GetLocalizedText("home_winmode");
-            if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") == "2")
+            if (Bootstrapper.GetServerValue("data.serverfiles_type", "1") == "2")
                 btn_winmode.IsChecked = Convert.ToBoolean(Convert.ToInt32(Bootstrapper.ReadSettingsEntry("WindowMode", "0")));
             else
                 btn_winmode.IsChecked = Convert.ToBoolean(Convert.ToInt32(Bootstrapper.ReadUserRegistryValue("WindowMode", "0")));
-            if (!Bootstrapper.GetLocalValue("data.multimain_enable", false))
+            if (!Bootstrapper.GetServerValue("data.multimain_enable", false))
             {
                 btn_multimain.Visibility = Visibility.Hidden;
                 lbl_multimain.Visibility = Visibility.Hidden;
@@ -235,17 +235,17 @@ namespace ZeroLauncher.Modules
             ConfigureProgressBar(1);
             ConfigureProgressBar(2);
 
-            lbl_title.Content = Bootstrapper.GetLocalValue("data.title", "ZeroLauncher");
-            Title = Bootstrapper.GetLocalValue("data.title", "ZeroLauncher");
+            lbl_title.Content = Bootstrapper.GetServerValue("data.title", "ZeroLauncher");
+            Title = Bootstrapper.GetServerValue("data.title", "ZeroLauncher");
             Update_ThisControls();
-            if (Bootstrapper.GetLocalValue("data.url_web", "#") == "" || Bootstrapper.GetLocalValue("data.url_web", "#") == "#")
-                ((JObject)Bootstrapper.RemoteConfig["frm_home"]["controls"])?.Remove("btn_web");
-            if (!Bootstrapper.GetLocalValue("data.register_enable", false))
+            if (Bootstrapper.GetServerValue("data.url_web", "#") == "" || Bootstrapper.GetServerValue("data.url_web", "#") == "#")
+                ((JObject)Bootstrapper.ThemeConfig["frm_home"]["controls"])?.Remove("btn_web");
+            if (!Bootstrapper.GetServerValue("data.register_enable", false))
                 btn_register.Visibility = Visibility.Hidden;
-            if (!Bootstrapper.GetLocalValue("data.banners_enabled", false))
+            if (!Bootstrapper.GetServerValue("data.banners_enabled", false))
                 box_banners.Visibility = Visibility.Hidden;
 
-            var borderGlow = Bootstrapper.GetRemoteValue("frm_home.border_glow", (JObject)null);
+            var borderGlow = Bootstrapper.GetThemeValue("frm_home.border_glow", (JObject)null);
             if (borderGlow != null && borderGlow.Value<bool>("enable"))
             {
                 double thickness = borderGlow.Value<double>("thickness");
@@ -300,7 +300,7 @@ namespace ZeroLauncher.Modules
                 glow_border.Visibility = System.Windows.Visibility.Collapsed;
             }
 
-            Bootstrapper.PlayMusic(Bootstrapper.GetRemoteValue("sounds.intro", ""), Bootstrapper.GetRemoteValue("sounds.intro_vol", 10), Bootstrapper.GetRemoteValue("sounds.intro_loop", false));
+            Bootstrapper.PlayMusic(Bootstrapper.GetThemeValue("sounds.intro", ""), Bootstrapper.GetThemeValue("sounds.intro_vol", 10), Bootstrapper.GetThemeValue("sounds.intro_loop", false));
         }
 
         private async void Check_updates()
@@ -309,13 +309,13 @@ namespace ZeroLauncher.Modules
             {
                 descargas_upd_total = 0;
                 descargas_upd_completas = 0;
-                int version_api = Bootstrapper.GetLocalValue("data.version", 0);
+                int version_api = Bootstrapper.GetServerValue("data.version", 0);
                 int version_local = Convert.ToInt32(Bootstrapper.ReadTextFile(Path.Combine(Bootstrapper.InstallDirectory, "version.zr"), "0"));
                 if (version_api > version_local)
                 {
-                    if (Bootstrapper.IsFileOpen(Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetLocalValue("data.main_name", "Main.exe"))))
+                    if (Bootstrapper.IsFileOpen(Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetServerValue("data.main_name", "Main.exe"))))
                         throw new Exception(string.Format(Bootstrapper.GetLocalizedText("error_main_open_update"),
-                            Bootstrapper.GetLocalValue("data.main_name", "Main.exe")));
+                            Bootstrapper.GetServerValue("data.main_name", "Main.exe")));
                     Setstatus(Bootstrapper.GetLocalizedText("update_start"));
                     SetProgressBarsVisibility(Visibility.Visible);
                     descargas_upd_total = version_api - version_local;
@@ -345,7 +345,7 @@ namespace ZeroLauncher.Modules
                 else
                 {
                     File.WriteAllText(Path.Combine(Bootstrapper.InstallDirectory, "version.zr"),
-                        Bootstrapper.GetLocalValue("data.version_rollback", "1"));
+                        Bootstrapper.GetServerValue("data.version_rollback", "1"));
                     Check_updates();
                 }
             }
@@ -437,7 +437,7 @@ namespace ZeroLauncher.Modules
                 JObject missingFiles = new JObject();
                 descargas_crc_total = 0;
                 descargas_crc_completas = 0;
-                var crcSection = Bootstrapper.LocalConfig["crc"] as JObject;
+                var crcSection = Bootstrapper.ServerConfig["crc"] as JObject;
                 if (crcSection == null)
                 {
                     Allok();
@@ -464,7 +464,7 @@ namespace ZeroLauncher.Modules
 
                 SetProgressBarsVisibility(Visibility.Visible);
                 Setstatus(Bootstrapper.GetLocalizedText("crc_download_start"));
-                string mainExeName = Bootstrapper.GetLocalValue("data.main_name", "Main.exe");
+                string mainExeName = Bootstrapper.GetServerValue("data.main_name", "Main.exe");
                 if (Bootstrapper.IsFileOpen(Path.Combine(Bootstrapper.BaseDirectory, mainExeName)))
                     throw new Exception(string.Format(Bootstrapper.GetLocalizedText("error_main_open_update"), mainExeName));
                 foreach (var fileEntry in missingFiles)
@@ -517,7 +517,7 @@ namespace ZeroLauncher.Modules
 
         private void FinalizeUpdateProcess()
         {
-            if (Bootstrapper.GetLocalValue("data.crc_enable", false))
+            if (Bootstrapper.GetServerValue("data.crc_enable", false))
             {
                 Setstatus(Bootstrapper.GetLocalizedText("crc_start"));
                 Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(Check_rcr));
@@ -528,7 +528,7 @@ namespace ZeroLauncher.Modules
             }
         }
 
-        private bool IsProgressBarDesignMode(int num) => Bootstrapper.GetRemoteValue($"frm_home.progressbar{num}.type", 1) == 2;
+        private bool IsProgressBarDesignMode(int num) => Bootstrapper.GetThemeValue($"frm_home.progressbar{num}.type", 1) == 2;
 
         private void UpdateProgressBars(long bytesReceived, long totalBytes, int currentPercent, string currentFile, bool isCrc)
         {
@@ -574,8 +574,8 @@ namespace ZeroLauncher.Modules
 
         private void SetProgressBarsVisibility(Visibility visibility)
         {
-            bool pb1enable = Bootstrapper.GetRemoteValue("frm_home.progressbar1.show", false);
-            bool pb2enable = Bootstrapper.GetRemoteValue("frm_home.progressbar2.show", false);
+            bool pb1enable = Bootstrapper.GetThemeValue("frm_home.progressbar1.show", false);
+            bool pb2enable = Bootstrapper.GetThemeValue("frm_home.progressbar2.show", false);
 
             if (pb1enable)
             {
@@ -739,11 +739,11 @@ namespace ZeroLauncher.Modules
             if (ftpUpdateClient != null)
                 return ftpUpdateClient;
             ftpUpdateClient = new FtpSession(
-                Bootstrapper.GetLocalValue("data.ftp_server", string.Empty),
+                Bootstrapper.GetServerValue("data.ftp_server", string.Empty),
                 Bootstrapper.GetFtpPort(),
-                Bootstrapper.GetLocalValue("data.ftp_user", string.Empty),
-                Bootstrapper.GetLocalValue("data.ftp_pass", string.Empty),
-                Bootstrapper.GetLocalValue("data.ftp_path", string.Empty));
+                Bootstrapper.GetServerValue("data.ftp_user", string.Empty),
+                Bootstrapper.GetServerValue("data.ftp_pass", string.Empty),
+                Bootstrapper.GetServerValue("data.ftp_path", string.Empty));
             await ftpUpdateClient.LoginAsync();
             return ftpUpdateClient;
         }
@@ -776,7 +776,7 @@ namespace ZeroLauncher.Modules
         private void Allok()
         {
             CloseFtpUpdateClientAsync();
-            Mutex_main = new Mutex(false, Bootstrapper.GetLocalValue("data.mutex_name", "ZeroLauncher Premium"));
+            Mutex_main = new Mutex(false, Bootstrapper.GetServerValue("data.mutex_name", "ZeroLauncher Premium"));
             GC.KeepAlive(Mutex_main);
             Setstatus(Bootstrapper.GetLocalizedText("all_ok"));
             btn_start.IsEnabled = true;
@@ -828,7 +828,7 @@ namespace ZeroLauncher.Modules
             try
             {
                 DateTime utcNow = DateTime.UtcNow;
-                utcNow = utcNow.AddHours(Bootstrapper.GetLocalValue("data.time_zone", 0));
+                utcNow = utcNow.AddHours(Bootstrapper.GetServerValue("data.time_zone", 0));
                 lbl_servertime.Content = utcNow.ToString("HH:mm:ss");
             }
             catch (Exception ex)
@@ -853,11 +853,11 @@ namespace ZeroLauncher.Modules
 
         private async void StartBannerSlides()
         {
-            if (!Bootstrapper.GetLocalValue("data.banners_enabled", false))
+            if (!Bootstrapper.GetServerValue("data.banners_enabled", false))
                 return;
 
             banner_current = 1;
-            int intervalSeconds = Bootstrapper.GetLocalValue("data.banners_time", 5);
+            int intervalSeconds = Bootstrapper.GetServerValue("data.banners_time", 5);
             int banner_total = Bootstrapper.Banners.Count();
 
             banners_running = true;
@@ -877,7 +877,7 @@ namespace ZeroLauncher.Modules
             try
             {
                 Setstatus(Bootstrapper.GetLocalizedText("preparing"));
-                if (Bootstrapper.GetLocalValue("data.time_enable", false))
+                if (Bootstrapper.GetServerValue("data.time_enable", false))
                 {
                     lbl_servertimetitle.Visibility = Visibility.Visible;
                     lbl_servertime.Visibility = Visibility.Visible;
@@ -892,7 +892,7 @@ namespace ZeroLauncher.Modules
                     lbl_servertime.Visibility = Visibility.Hidden;
                 }
 
-                if (Bootstrapper.GetLocalValue("data.banners_enabled", false))
+                if (Bootstrapper.GetServerValue("data.banners_enabled", false))
                 {
                     box_banners.Visibility = Visibility.Visible;
                     StartBannerSlides();
@@ -902,7 +902,7 @@ namespace ZeroLauncher.Modules
                     box_banners.Visibility = Visibility.Hidden;
                 }
 
-                if (Bootstrapper.GetLocalValue("data.ping_enable", false))
+                if (Bootstrapper.GetServerValue("data.ping_enable", false))
                 {
                     lbl_cs_title.Visibility = Visibility.Visible;
                     lbl_cs_status.Visibility = Visibility.Visible;
@@ -912,39 +912,39 @@ namespace ZeroLauncher.Modules
                     lbl_cs_title.Content = Bootstrapper.GetLocalizedText("home_ping_cs");
                     lbl_gs_title.Content = Bootstrapper.GetLocalizedText("home_ping_gs");
 
-                    if (Bootstrapper.GetRemoteValue("frm_home.controls.lbl_cs_status.show", false))
+                    if (Bootstrapper.GetThemeValue("frm_home.controls.lbl_cs_status.show", false))
                         await PingPort(
-                            Bootstrapper.GetLocalValue("data.ping_cs_ip", "8.8.8.8"),
-                            Bootstrapper.GetLocalValue("data.ping_cs_port", 53),
+                            Bootstrapper.GetServerValue("data.ping_cs_ip", "8.8.8.8"),
+                            Bootstrapper.GetServerValue("data.ping_cs_port", 53),
                             lbl_cs_status,
-                            Bootstrapper.GetRemoteValue("frm_home.controls.lbl_cs_status.font_color_on", "#000000"),
-                            Bootstrapper.GetRemoteValue("frm_home.controls.lbl_cs_status.font_color_off", "#000000"),
+                            Bootstrapper.GetThemeValue("frm_home.controls.lbl_cs_status.font_color_on", "#000000"),
+                            Bootstrapper.GetThemeValue("frm_home.controls.lbl_cs_status.font_color_off", "#000000"),
                             8000);
 
-                    if (Bootstrapper.GetRemoteValue("frm_home.controls.lbl_gs_status.show", false))
+                    if (Bootstrapper.GetThemeValue("frm_home.controls.lbl_gs_status.show", false))
                         await PingPort(
-                            Bootstrapper.GetLocalValue("data.ping_gs_ip", "8.8.8.8"),
-                            Bootstrapper.GetLocalValue("data.ping_gs_port", 53),
+                            Bootstrapper.GetServerValue("data.ping_gs_ip", "8.8.8.8"),
+                            Bootstrapper.GetServerValue("data.ping_gs_port", 53),
                             lbl_gs_status,
-                            Bootstrapper.GetRemoteValue("frm_home.controls.lbl_gs_status.font_color_on", "#000000"),
-                            Bootstrapper.GetRemoteValue("frm_home.controls.lbl_gs_status.font_color_off", "#000000"),
+                            Bootstrapper.GetThemeValue("frm_home.controls.lbl_gs_status.font_color_on", "#000000"),
+                            Bootstrapper.GetThemeValue("frm_home.controls.lbl_gs_status.font_color_off", "#000000"),
                             8000);
 
-                    if (Bootstrapper.GetRemoteValue("frm_home.controls.lbl_latency_status.show", false) &&
-                        Bootstrapper.GetLocalValue("data.ping_latency_enable", false))
+                    if (Bootstrapper.GetThemeValue("frm_home.controls.lbl_latency_status.show", false) &&
+                        Bootstrapper.GetServerValue("data.ping_latency_enable", false))
                     {
                         lbl_latency_title.Content = Bootstrapper.GetLocalizedText("home_ping_latency");
                         int latency = await Bootstrapper.MeasurePingAsync(
-                            Bootstrapper.GetLocalValue("data.ping_gs_ip", "8.8.8.8"),
-                            Bootstrapper.GetLocalValue("data.ping_gs_port", 53), 5000);
+                            Bootstrapper.GetServerValue("data.ping_gs_ip", "8.8.8.8"),
+                            Bootstrapper.GetServerValue("data.ping_gs_port", 53), 5000);
                         if (latency >= 0)
                         {
                             lbl_latency_status.Foreground = new SolidColorBrush(
                                 (Color)ColorConverter.ConvertFromString(latency <= 100
-                                    ? Bootstrapper.GetRemoteValue("frm_home.controls.lbl_latency_status.font_color", "#ffffff")
+                                    ? Bootstrapper.GetThemeValue("frm_home.controls.lbl_latency_status.font_color", "#ffffff")
                                     : (latency <= 160
-                                        ? Bootstrapper.GetRemoteValue("frm_home.controls.lbl_latency_status.font_color2", "#ffffff")
-                                        : Bootstrapper.GetRemoteValue("frm_home.controls.lbl_latency_status.font_color3", "#ffffff"))));
+                                        ? Bootstrapper.GetThemeValue("frm_home.controls.lbl_latency_status.font_color2", "#ffffff")
+                                        : Bootstrapper.GetThemeValue("frm_home.controls.lbl_latency_status.font_color3", "#ffffff"))));
                             lbl_latency_status.Content =
                                 string.Format(Bootstrapper.GetLocalizedText("home_ping_latency_status"), latency);
                         }
@@ -952,7 +952,7 @@ namespace ZeroLauncher.Modules
                         {
                             lbl_latency_status.Foreground = new SolidColorBrush(
                                 (Color)ColorConverter.ConvertFromString(
-                                    Bootstrapper.GetRemoteValue("frm_home.controls.lbl_latency_status.font_color_off", "#FF7B7B")));
+                                    Bootstrapper.GetThemeValue("frm_home.controls.lbl_latency_status.font_color_off", "#FF7B7B")));
                             lbl_latency_status.Content = "---";
                         }
                     }
@@ -972,11 +972,11 @@ namespace ZeroLauncher.Modules
                     lbl_latency_status.Visibility = Visibility.Hidden;
                 }
 
-                if (Bootstrapper.GetLocalValue("data.maintenance", false))
+                if (Bootstrapper.GetServerValue("data.maintenance", false))
                 {
                     Setstatus(Bootstrapper.GetLocalizedText("maintenance_active"));
                     Bootstrapper.ShowMessageBox("warning",
-                        Bootstrapper.GetLocalValue("data.maintenance_msg", "Maintenance in progress, please check back later"));
+                        Bootstrapper.GetServerValue("data.maintenance_msg", "Maintenance in progress, please check back later"));
                 }
                 else
                 {
@@ -1017,10 +1017,10 @@ namespace ZeroLauncher.Modules
 
         private void Btn_close_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             zero_navegador.Visibility = Visibility.Hidden;
             WebView2 navegadorRef = zero_navegador;
-            var fadeAnim = new DoubleAnimation(1.0, 0.0, TimeSpan.FromMilliseconds(Bootstrapper.GetRemoteValue("effects.form_fade_out", 200)))
+            var fadeAnim = new DoubleAnimation(1.0, 0.0, TimeSpan.FromMilliseconds(Bootstrapper.GetThemeValue("effects.form_fade_out", 200)))
             {
                 FillBehavior = FillBehavior.Stop
             };
@@ -1038,51 +1038,51 @@ namespace ZeroLauncher.Modules
 
         private void Btn_min_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             WindowState = WindowState.Minimized;
         }
 
         private void Btn_web_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            Process.Start(Bootstrapper.GetLocalValue("data.url_web", "https://www.launcher-site.example"));
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
+            Process.Start(Bootstrapper.GetServerValue("data.url_web", "https://www.launcher-site.example"));
         }
 
         private void Btn_link1_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            Process.Start(Bootstrapper.GetLocalValue("data.url_link1", "https://www.launcher-site.example"));
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
+            Process.Start(Bootstrapper.GetServerValue("data.url_link1", "https://www.launcher-site.example"));
         }
 
         private void Btn_link2_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            Process.Start(Bootstrapper.GetLocalValue("data.url_link2", "https://www.launcher-site.example"));
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
+            Process.Start(Bootstrapper.GetServerValue("data.url_link2", "https://www.launcher-site.example"));
         }
 
         private void Btn_link3_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            Process.Start(Bootstrapper.GetLocalValue("data.url_link3", "https://www.launcher-site.example"));
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
+            Process.Start(Bootstrapper.GetServerValue("data.url_link3", "https://www.launcher-site.example"));
         }
 
         private void Btn_link4_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            Process.Start(Bootstrapper.GetLocalValue("data.url_link4", "https://www.launcher-site.example"));
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
+            Process.Start(Bootstrapper.GetServerValue("data.url_link4", "https://www.launcher-site.example"));
         }
 
         private void Btn_chat_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            Bootstrapper.LaunchChatClient(Bootstrapper.GetLocalValue("data.chat_ip", "127.0.0.1"), Bootstrapper.GetLocalValue("data.chat_port_tcp", 4040),
-                Bootstrapper.GetLocalValue("data.title", "Mu Online"));
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
+            Bootstrapper.LaunchChatClient(Bootstrapper.GetServerValue("data.chat_ip", "127.0.0.1"), Bootstrapper.GetServerValue("data.chat_port_tcp", 4040),
+                Bootstrapper.GetServerValue("data.title", "Mu Online"));
         }
 
         private void Btn_winmode_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") == "2")
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
+            if (Bootstrapper.GetServerValue("data.serverfiles_type", "1") == "2")
                 Bootstrapper.WriteSettingsEntry("WindowMode", Convert.ToInt32(btn_winmode.IsChecked).ToString());
             else
                 Registry.SetValue("HKEY_CURRENT_USER\\Software\\Webzen\\Mu\\Config",
@@ -1091,21 +1091,21 @@ namespace ZeroLauncher.Modules
 
         private void Btn_multimain_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             Registry.SetValue("HKEY_CURRENT_USER\\Software\\Webzen\\Mu\\Config",
                 "MultiMain", Convert.ToInt32(btn_multimain.IsChecked));
         }
 
         private void Btn_register_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             Register register = new Register();
             register.ShowDialog();
         }
 
         private void Btn_settings_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             Settings_General settingsGeneral = new Settings_General();
             settingsGeneral.ShowDialog();
         }
@@ -1115,21 +1115,21 @@ namespace ZeroLauncher.Modules
             try
             {
                 int multimain_enable = Convert.ToInt32(Bootstrapper.ReadUserRegistryValue("MultiMain", "1"));
-                if (Bootstrapper.GetLocalValue("data.multimain_enable", false) && multimain_enable == 1)
+                if (Bootstrapper.GetServerValue("data.multimain_enable", false) && multimain_enable == 1)
                 {
                     string multiMainPath = Path.Combine(Bootstrapper.InstallDirectory, "MultiMain.exe");
                     if (!File.Exists(multiMainPath))
                         throw new Exception(string.Format(Bootstrapper.GetLocalizedText("main_noexist"), multiMainPath));
-                    Bootstrapper.LaunchMultiMain(Bootstrapper.GetLocalValue("data.multimain_max", 1), Bootstrapper.GetLocalValue("data.main_name", "Main2.exe"),
-                        Bootstrapper.GetLocalValue("data.chat_ip", "127.0.0.1"), Bootstrapper.GetLocalValue("data.chat_port_tcp", 4040),
-                        Bootstrapper.GetLocalValue("data.title", "Mu Online"), Bootstrapper.Language, Bootstrapper.GetLocalValue("data.mutex_name", "ZeroLauncher Premium"));
+                    Bootstrapper.LaunchMultiMain(Bootstrapper.GetServerValue("data.multimain_max", 1), Bootstrapper.GetServerValue("data.main_name", "Main2.exe"),
+                        Bootstrapper.GetServerValue("data.chat_ip", "127.0.0.1"), Bootstrapper.GetServerValue("data.chat_port_tcp", 4040),
+                        Bootstrapper.GetServerValue("data.title", "Mu Online"), Bootstrapper.Language, Bootstrapper.GetServerValue("data.mutex_name", "ZeroLauncher Premium"));
                 }
                 else
                 {
-                    string mainPath = Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetLocalValue("data.main_name", "Main.exe"));
+                    string mainPath = Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetServerValue("data.main_name", "Main.exe"));
                     if (!File.Exists(mainPath))
                         throw new Exception(string.Format(Bootstrapper.GetLocalizedText("main_noexist"),
-                            Bootstrapper.GetLocalValue("data.main_name", "Main.exe")));
+                            Bootstrapper.GetServerValue("data.main_name", "Main.exe")));
 
                     var startInfo = new ProcessStartInfo
                     {
@@ -1149,7 +1149,7 @@ namespace ZeroLauncher.Modules
                     }
                 }
 
-                if (Bootstrapper.GetLocalValue("data.close_launcher", false))
+                if (Bootstrapper.GetServerValue("data.close_launcher", false))
                 {
                     banners_running = false;
                     zero_navegador.Visibility = Visibility.Hidden;
@@ -1161,7 +1161,7 @@ namespace ZeroLauncher.Modules
                     };
                     BeginAnimation(OpacityProperty, fadeAnim);
 
-                    int delaySec = Bootstrapper.GetLocalValue("data.close_launcher_time", 20);
+                    int delaySec = Bootstrapper.GetServerValue("data.close_launcher_time", 20);
 
                     if (delaySec > 0)
                     {
@@ -1198,40 +1198,40 @@ namespace ZeroLauncher.Modules
         }
 
         private void Btn_settings_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_min_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_close_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_link1_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_link2_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_link3_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_link4_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_chat_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_winmode_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_multimain_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_web_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void Btn_register_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private void ConfigureProgressBar(int num)
         {
@@ -1242,7 +1242,7 @@ namespace ZeroLauncher.Modules
             LinearGradientBrush barBrush = num == 1 ? progressbar1_design_brush : progressbar2_design_brush;
             TranslateTransform   barTranslate = num == 1 ? progressbar1_design_translate : progressbar2_design_translate;
 
-            var pb = Bootstrapper.GetRemoteValue($"frm_home.progressbar{num}", (JObject)null);
+            var pb = Bootstrapper.GetThemeValue($"frm_home.progressbar{num}", (JObject)null);
             if (pb == null) return;
 
             int width  = pb.Value<int>("width");
@@ -1305,7 +1305,7 @@ namespace ZeroLauncher.Modules
         }
 
         private void Btn_start_MouseEnter(object sender, MouseEventArgs e) =>
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
 
         private List<Color> ParseProgressBarColors(JArray colorsArray)
         {

@@ -17,7 +17,7 @@ namespace ZeroLauncher.Modules {      public partial class Register : Window {pr
           }
 private void Update_ThisControls() {
      // Each key must match an element's x:Name. Keys that name no element are skipped.
-     var controls = Bootstrapper.GetRemoteValue("frm_register.controls", new JObject());
+     var controls = Bootstrapper.GetThemeValue("frm_register.controls", new JObject());
           foreach (var control in controls) {                   string controlName = control.Key;
                JObject controlObj = (JObject)control.Value;  FrameworkElement element = FindName(controlName) as FrameworkElement;if (element == null) continue;
                       // "show": false hides the element but keeps its layout space, and skips
@@ -43,14 +43,14 @@ if (element is TextBox tb) {if (controlObj.ContainsKey("border_color")) tb.Borde
 private void Window_Loaded(object sender, RoutedEventArgs e)
         {      Update_ThisControls(); Background = null;
       // If the settings lack a size, the window falls back to 1 by 1.
-      Width = Bootstrapper.GetRemoteValue<int>("frm_register.width", 1);Height = Bootstrapper.GetRemoteValue<int>("frm_register.height", 1);
- EffectHelper.ShowImage(register_backgroud, Bootstrapper.GetRemoteValue<string>("frm_register.img", ""), false, false);
+      Width = Bootstrapper.GetThemeValue<int>("frm_register.width", 1);Height = Bootstrapper.GetThemeValue<int>("frm_register.height", 1);
+ EffectHelper.ShowImage(register_backgroud, Bootstrapper.GetThemeValue<string>("frm_register.img", ""), false, false);
 lbl_title.Content = Bootstrapper.GetLocalizedText("register_title");
        lbl_user.Content = Bootstrapper.GetLocalizedText("register_user"); lbl_user_desc.Content = Bootstrapper.GetLocalizedText("register_user_desc");
     lbl_pass.Content = Bootstrapper.GetLocalizedText("register_pass"); lbl_pass_desc.Content = Bootstrapper.GetLocalizedText("register_pass_desc"); lbl_pid.Content = Bootstrapper.GetLocalizedText("register_pid"); lbl_pid_desc.Content = Bootstrapper.GetLocalizedText("register_pid_desc"); lbl_email.Content = Bootstrapper.GetLocalizedText("register_email"); lbl_email_desc.Content = Bootstrapper.GetLocalizedText("register_email_desc");lbl_captcha.Content = Bootstrapper.GetLocalizedText("register_captcha");
    // The captcha is generated once per opening and is checked against this label's text on submit.
    // The captcha box's MaxLength of 6 matches this length.
-   lbl_captcha_desc.Content = Bootstrapper.GetLocalizedText("register_captcha_desc");code_captcha.Content = Bootstrapper.GenerateRandomString(6); DoubleAnimation animation = new DoubleAnimation {From = 0, To = 1, Duration = TimeSpan.FromMilliseconds(Bootstrapper.GetRemoteValue<int>("effects.form_fade_in", 200))}; this.BeginAnimation (OpacityProperty, animation);
+   lbl_captcha_desc.Content = Bootstrapper.GetLocalizedText("register_captcha_desc");code_captcha.Content = Bootstrapper.GenerateRandomString(6); DoubleAnimation animation = new DoubleAnimation {From = 0, To = 1, Duration = TimeSpan.FromMilliseconds(Bootstrapper.GetThemeValue<int>("effects.form_fade_in", 200))}; this.BeginAnimation (OpacityProperty, animation);
 }
 /// <summary>
 /// DragMove is only valid while the left button is held, so other buttons are ignored.
@@ -65,7 +65,7 @@ private void Txt_pass_PreviewTextInput(object sender, TextCompositionEventArgs e
 private void Txt_captcha_PreviewTextInput(object sender, TextCompositionEventArgs e) {Regex regex = new Regex("[^0-9]+"); e.Handled = regex.IsMatch(e.Text); }
 private void Txt_email_PreviewTextInput(object sender, TextCompositionEventArgs e) {Regex regex = new Regex(@"^[_a-z0-9-]+(.[a-z0-9-]+)@[a-z0-9-]+(.[a-z0-9-]+)*(.[a-z]{2,4})$"); e.Handled = regex.IsMatch(e.Text); }
 private async void Btn_ok_Click(object sender, RoutedEventArgs e) {
-  try { Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue<string>("sounds.btn_click", ""), 10);
+  try { Bootstrapper.PlaySound(Bootstrapper.GetThemeValue<string>("sounds.btn_click", ""), 10);
 // The button stays disabled until the request ends, which blocks double submits. Each check throws
 // its localized text, and the catch shows it and re-enables the button. The user range of 4 to 10
 // matches the box's MaxLength.
@@ -90,15 +90,15 @@ if (Bootstrapper.GetTokenValue<bool>(jresult, "status", false))
 if (!Bootstrapper.GetTokenValue<bool>(jresult, "status", false)) throw new Exception(Bootstrapper.GetTokenValue<string>(jresult, "msg", "UNKNOWN MSG"));
 btn_ok.IsEnabled = true; } catch (Exception ex) { btn_ok.IsEnabled = true; Bootstrapper.ShowMessageBox("error", ex.Message); } }
 
-private void Btn_close_Click(object sender, RoutedEventArgs e) {Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue<string>("sounds.btn_click", ""), 10);Close();
+private void Btn_close_Click(object sender, RoutedEventArgs e) {Bootstrapper.PlaySound(Bootstrapper.GetThemeValue<string>("sounds.btn_click", ""), 10);Close();
 }
-private void Btn_close_MouseEnter(object sender, MouseEventArgs e) {Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue<string>("sounds.btn_hover", ""), 10);
+private void Btn_close_MouseEnter(object sender, MouseEventArgs e) {Bootstrapper.PlaySound(Bootstrapper.GetThemeValue<string>("sounds.btn_hover", ""), 10);
 }
- private void Btn_ok_MouseEnter(object sender, MouseEventArgs e) {Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue<string>("sounds.btn_hover", ""), 10);}
+ private void Btn_ok_MouseEnter(object sender, MouseEventArgs e) {Bootstrapper.PlaySound(Bootstrapper.GetThemeValue<string>("sounds.btn_hover", ""), 10);}
             /// <summary>
             /// The first close request is cancelled and the fade-out runs instead. Its Completed
             /// handler calls Close again, and the flag lets that second call through. Without the
             /// flag, every Close would restart the animation and the window would never close.
             /// </summary>
-            private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {if (!isClosingAnimated) { e.Cancel = true;isClosingAnimated = true; DoubleAnimation animation = new DoubleAnimation {From = 1, To = 0,Duration = TimeSpan.FromMilliseconds(Bootstrapper.GetRemoteValue<int>("effects.form_fade_out", 200))}; animation.Completed += (s, _) => Close();this.BeginAnimation(OpacityProperty, animation); } } }
+            private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {if (!isClosingAnimated) { e.Cancel = true;isClosingAnimated = true; DoubleAnimation animation = new DoubleAnimation {From = 1, To = 0,Duration = TimeSpan.FromMilliseconds(Bootstrapper.GetThemeValue<int>("effects.form_fade_out", 200))}; animation.Completed += (s, _) => Close();this.BeginAnimation(OpacityProperty, animation); } } }
         }

@@ -28,20 +28,20 @@ namespace ZeroLauncher.Modules
 
         private void Btn_close_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             Close();
         }
 
         private void Btn_cancel_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             Close();
         }
 
         private void Update_ThisControls()
         {
             // controles (btn) //////////////////////////////////////////////////
-            var controls = Bootstrapper.GetRemoteValue("frm_settings.controls", new JObject());
+            var controls = Bootstrapper.GetThemeValue("frm_settings.controls", new JObject());
             foreach (var control in controls)
             {
                 var controlName = control.Key;
@@ -136,7 +136,7 @@ namespace ZeroLauncher.Modules
             if (boxopt != null)
             {
                 current_menu_box = (Grid)boxopt;
-                current_menu_box.Margin = new Thickness(Bootstrapper.GetRemoteValue("frm_settings.box_options.x", 1), Bootstrapper.GetRemoteValue("frm_settings.box_options.y", 1), 0, 0);
+                current_menu_box.Margin = new Thickness(Bootstrapper.GetThemeValue("frm_settings.box_options.x", 1), Bootstrapper.GetThemeValue("frm_settings.box_options.y", 1), 0, 0);
                 current_menu_box.Visibility = Visibility.Visible;
             }
         }
@@ -145,14 +145,14 @@ namespace ZeroLauncher.Modules
         {
             // DISEÑO
             int offy = 36;
-            btn_menu_general.Margin = new Thickness(Bootstrapper.GetRemoteValue("frm_settings.box_menu.x", 1), Bootstrapper.GetRemoteValue("frm_settings.box_menu.y", 1), 0, 0);
-            btn_menu_extras.Margin = new Thickness(Bootstrapper.GetRemoteValue("frm_settings.box_menu.x", 1), Bootstrapper.GetRemoteValue("frm_settings.box_menu.y", 1) + offy, 0, 0);
-            btn_menu_acerca.Margin = new Thickness(Bootstrapper.GetRemoteValue("frm_settings.box_menu.x", 1), Bootstrapper.GetRemoteValue("frm_settings.box_menu.y", 1) + (offy * 2), 0, 0);
+            btn_menu_general.Margin = new Thickness(Bootstrapper.GetThemeValue("frm_settings.box_menu.x", 1), Bootstrapper.GetThemeValue("frm_settings.box_menu.y", 1), 0, 0);
+            btn_menu_extras.Margin = new Thickness(Bootstrapper.GetThemeValue("frm_settings.box_menu.x", 1), Bootstrapper.GetThemeValue("frm_settings.box_menu.y", 1) + offy, 0, 0);
+            btn_menu_acerca.Margin = new Thickness(Bootstrapper.GetThemeValue("frm_settings.box_menu.x", 1), Bootstrapper.GetThemeValue("frm_settings.box_menu.y", 1) + (offy * 2), 0, 0);
 
             var _btn_menu_general_Text = (btn_menu_general.Template.FindName("texto", btn_menu_general) as TextBlock);
-            _btn_menu_general_Text.FontSize = Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_size", 10);
-            _btn_menu_general_Text.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_color", "#000000")));
-            _btn_menu_general_Text.FontFamily = Bootstrapper.GetFontFamily(Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_style", "1"));
+            _btn_menu_general_Text.FontSize = Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_size", 10);
+            _btn_menu_general_Text.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_color", "#000000")));
+            _btn_menu_general_Text.FontFamily = Bootstrapper.GetFontFamily(Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_style", "1"));
             _btn_menu_general_Text.Text = Bootstrapper.GetLocalizedText("settings_menu_1");
             var _btn_menu_general_image1 = (btn_menu_general.Template.FindName("Close1", btn_menu_general) as Image);
             var _btn_menu_general_image2 = (btn_menu_general.Template.FindName("Close2", btn_menu_general) as Image);
@@ -160,9 +160,9 @@ namespace ZeroLauncher.Modules
             EffectHelper.ShowImage(_btn_menu_general_image2, "settings_menu_bg2.png", false, false);
 
             var _btn_menu_extras_Text = (btn_menu_extras.Template.FindName("texto", btn_menu_extras) as TextBlock);
-            _btn_menu_extras_Text.FontSize = Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_size", 10);
-            _btn_menu_extras_Text.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_color", "#000000")));
-            _btn_menu_extras_Text.FontFamily = Bootstrapper.GetFontFamily(Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_style", "1"));
+            _btn_menu_extras_Text.FontSize = Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_size", 10);
+            _btn_menu_extras_Text.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_color", "#000000")));
+            _btn_menu_extras_Text.FontFamily = Bootstrapper.GetFontFamily(Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_style", "1"));
             _btn_menu_extras_Text.Text = Bootstrapper.GetLocalizedText("settings_menu_2");
             var _btn_menu_extras_image1 = (btn_menu_extras.Template.FindName("Close1", btn_menu_extras) as Image);
             var _btn_menu_extras_image2 = (btn_menu_extras.Template.FindName("Close2", btn_menu_extras) as Image);
@@ -170,9 +170,9 @@ namespace ZeroLauncher.Modules
             EffectHelper.ShowImage(_btn_menu_extras_image2, "settings_menu_bg2.png", false, false);
 
             var _btn_menu_acerca_Text = (btn_menu_acerca.Template.FindName("texto", btn_menu_acerca) as TextBlock);
-            _btn_menu_acerca_Text.FontSize = Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_size", 10);
-            _btn_menu_acerca_Text.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_color", "#000000")));
-            _btn_menu_acerca_Text.FontFamily = Bootstrapper.GetFontFamily(Bootstrapper.GetRemoteValue("frm_settings.font_btn_menu.font_style", "1"));
+            _btn_menu_acerca_Text.FontSize = Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_size", 10);
+            _btn_menu_acerca_Text.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_color", "#000000")));
+            _btn_menu_acerca_Text.FontFamily = Bootstrapper.GetFontFamily(Bootstrapper.GetThemeValue("frm_settings.font_btn_menu.font_style", "1"));
             _btn_menu_acerca_Text.Text = Bootstrapper.GetLocalizedText("settings_menu_4");
             var _btn_menu_acerca_image1 = (btn_menu_acerca.Template.FindName("Close1", btn_menu_acerca) as Image);
             var _btn_menu_acerca_image2 = (btn_menu_acerca.Template.FindName("Close2", btn_menu_acerca) as Image);
@@ -185,10 +185,10 @@ namespace ZeroLauncher.Modules
             // fondo
             Background = null;
             // ancho
-            Width = Bootstrapper.GetRemoteValue("frm_settings.width", 400);
+            Width = Bootstrapper.GetThemeValue("frm_settings.width", 400);
             // alto
-            Height = Bootstrapper.GetRemoteValue("frm_settings.height", 400);
-            EffectHelper.ShowImage(backgroud, Bootstrapper.GetRemoteValue("frm_settings.img", ""), false, false);
+            Height = Bootstrapper.GetThemeValue("frm_settings.height", 400);
+            EffectHelper.ShowImage(backgroud, Bootstrapper.GetThemeValue("frm_settings.img", ""), false, false);
 
 
             // TEXTOS
@@ -232,7 +232,7 @@ namespace ZeroLauncher.Modules
             txt_lang_launcher.Items.Add("es");
             txt_lang_launcher.Items.Add("en");
             txt_lang_launcher.Items.Add("por");
-            txt_lang_launcher.Text = Bootstrapper.ReadUserRegistryValue("ZeroLauncher_Lang", Bootstrapper.GetLocalValue("lang_default", "en"));
+            txt_lang_launcher.Text = Bootstrapper.ReadUserRegistryValue("ZeroLauncher_Lang", Bootstrapper.GetServerValue("lang_default", "en"));
 
             // ACERCA DE
             acercade_version.Content = "Product: ZeroLauncher v." + Assembly.GetEntryAssembly().GetName().Version;
@@ -240,20 +240,20 @@ namespace ZeroLauncher.Modules
             // EJECUCIÓN INICIAL /////////////////////////
             ActiveBtn(btn_menu_general, options_general);
             Load_config_general();
-            if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") == "1")
+            if (Bootstrapper.GetServerValue("data.serverfiles_type", "1") == "1")
             {
                 Load_config_louis();
             }
-            else if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") == "2")
+            else if (Bootstrapper.GetServerValue("data.serverfiles_type", "1") == "2")
             {
                 Load_config_s17();
             }
-            if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") != "1")
+            if (Bootstrapper.GetServerValue("data.serverfiles_type", "1") != "1")
             {
                 btn_menu_extras.Visibility = Visibility.Hidden;
             }
 
-            DoubleAnimation doAnim = new DoubleAnimation(0, 1, TimeSpan.FromMilliseconds(Bootstrapper.GetRemoteValue("effects.form_fade_in", 200)));
+            DoubleAnimation doAnim = new DoubleAnimation(0, 1, TimeSpan.FromMilliseconds(Bootstrapper.GetThemeValue("effects.form_fade_in", 200)));
             BeginAnimation(OpacityProperty, doAnim);
         }
 
@@ -296,7 +296,7 @@ namespace ZeroLauncher.Modules
             {
                 txt_lang.SelectedIndex = 2;
             }
-            if (Bootstrapper.HasCompatibilityFlag(Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetLocalValue("data.main_name_dep", "Main2.exe"))))
+            if (Bootstrapper.HasCompatibilityFlag(Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetServerValue("data.main_name_dep", "Main2.exe"))))
             {
                 txt_autodepp.IsChecked = true;
             }
@@ -425,7 +425,7 @@ namespace ZeroLauncher.Modules
                 rk.SetValue("LangSelection", "Por", RegistryValueKind.ExpandString);
             }
             rk.SetValue("ZeroLauncher_Lang", txt_lang_launcher.Text, RegistryValueKind.ExpandString);
-            string dep = Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetLocalValue("data.main_name_dep", "Main2.exe"));
+            string dep = Path.Combine(Bootstrapper.BaseDirectory, Bootstrapper.GetServerValue("data.main_name_dep", "Main2.exe"));
             bool exist = Bootstrapper.HasCompatibilityFlag(dep);
             if ((bool)txt_autodepp.IsChecked)
             {
@@ -486,17 +486,17 @@ namespace ZeroLauncher.Modules
 
         private void Btn_ok_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
 
             try
             {
                 Save_config_general();
 
-                if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") == "1")
+                if (Bootstrapper.GetServerValue("data.serverfiles_type", "1") == "1")
                 {
                     Save_config_louis();
                 }
-                else if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") == "2")
+                else if (Bootstrapper.GetServerValue("data.serverfiles_type", "1") == "2")
                 {
                     Save_config_s17();
                 }
@@ -511,20 +511,20 @@ namespace ZeroLauncher.Modules
 
         private void Btn_menu_general_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             ActiveBtn(sender, options_general);
         }
         private void Btn_menu_extras_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
-            if (Bootstrapper.GetLocalValue("data.serverfiles_type", "1") == "1")
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
+            if (Bootstrapper.GetServerValue("data.serverfiles_type", "1") == "1")
             {
                 ActiveBtn(sender, options_extra_louis);
             }
         }
         private void Btn_menu_acerca_Click(object sender, RoutedEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_click", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_click", ""), 10);
             ActiveBtn(sender, options_acercade);
         }
         private void Acercade_txt_3_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -534,27 +534,27 @@ namespace ZeroLauncher.Modules
 
         private void Btn_menu_general_MouseEnter(object sender, MouseEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
         }
         private void Btn_menu_extras_MouseEnter(object sender, MouseEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
         }
         private void Btn_menu_acerca_MouseEnter(object sender, MouseEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
         }
         private void Btn_close_MouseEnter(object sender, MouseEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
         }
         private void Btn_ok_MouseEnter(object sender, MouseEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
         }
         private void Btn_cancel_MouseEnter(object sender, MouseEventArgs e)
         {
-            Bootstrapper.PlaySound(Bootstrapper.GetRemoteValue("sounds.btn_hover", ""), 10);
+            Bootstrapper.PlaySound(Bootstrapper.GetThemeValue("sounds.btn_hover", ""), 10);
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -564,7 +564,7 @@ namespace ZeroLauncher.Modules
                 e.Cancel = true;
                 isClosingAnimated = true;
 
-                DoubleAnimation doAnim = new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(Bootstrapper.GetRemoteValue("effects.form_fade_out", 200)));
+                DoubleAnimation doAnim = new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(Bootstrapper.GetThemeValue("effects.form_fade_out", 200)));
                 doAnim.Completed += (s, _) => Close();
                 BeginAnimation(OpacityProperty, doAnim);
             }
