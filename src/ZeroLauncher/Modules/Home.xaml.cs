@@ -117,18 +117,16 @@ namespace ZeroLauncher.Modules
                         obj.Height = (int)control["height"];
                     if (control.ContainsKey("x"))
                         obj.Margin = new Thickness((int)control["x"], (int)control["y"], 0.0, 0.0);
-                    if (control.ContainsKey("x"))
-                        obj.Margin = new Thickness((int)control["x"], (int)control["y"], 0.0, 0.0);
                     if (obj is Control control1 && control1.Template != null)
                     {
                         if (control.ContainsKey("img_1"))
-                            EffectHelper.ShowImage((Image)control1.Template.FindName("Close1", (FrameworkElement)control1),
+                            EffectHelper.ShowImage((Image)control1.Template.FindName("Close1", control1),
                                 (string)control["img_1"], false, false);
                         if (control.ContainsKey("img_2"))
-                            EffectHelper.ShowImage((Image)control1.Template.FindName("Close2", (FrameworkElement)control1),
+                            EffectHelper.ShowImage((Image)control1.Template.FindName("Close2", control1),
                                 (string)control["img_2"], false, false);
                         if (control.ContainsKey("img_3"))
-                            EffectHelper.ShowImage((Image)control1.Template.FindName("Close3", (FrameworkElement)control1),
+                            EffectHelper.ShowImage((Image)control1.Template.FindName("Close3", control1),
                                 (string)control["img_3"], false, false);
                     }
 
@@ -430,7 +428,7 @@ namespace ZeroLauncher.Modules
             Setstatus(string.Format(Bootstrapper.GetLocalizedText("unzip_ok"), patchName));
         }
 
-        private async void Check_rcr()
+        private async void Check_crc()
         {
             try
             {
@@ -446,7 +444,7 @@ namespace ZeroLauncher.Modules
 
                 foreach (var item in crcSection)
                 {
-                    string fileName = item.Key.ToString();
+                    string fileName = item.Key;
                     string expectedCrc = Bootstrapper.GetFileHash(item.Value);
                     if (!Bootstrapper.VerifyFileHash(fileName, expectedCrc))
                     {
@@ -469,7 +467,7 @@ namespace ZeroLauncher.Modules
                     throw new Exception(string.Format(Bootstrapper.GetLocalizedText("error_main_open_update"), mainExeName));
                 foreach (var fileEntry in missingFiles)
                 {
-                    string originalRelativePath = fileEntry.Key.ToString();
+                    string originalRelativePath = fileEntry.Key;
                     string webRelativePath = originalRelativePath.Replace("\\", "/");
                     string destPath = Path.Combine(Bootstrapper.BaseDirectory, originalRelativePath);
                     string relativeDownloadPath = "crc/protect/" + webRelativePath;
@@ -520,7 +518,7 @@ namespace ZeroLauncher.Modules
             if (Bootstrapper.GetServerValue("data.crc_enable", false))
             {
                 Setstatus(Bootstrapper.GetLocalizedText("crc_start"));
-                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(Check_rcr));
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(Check_crc));
             }
             else
             {

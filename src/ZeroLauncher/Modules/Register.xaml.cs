@@ -80,10 +80,10 @@ sb.Append("{");
 sb.Append("\"user\":\"" + txt_user.Text + "\",");
 sb.Append("\"pass\":\"" + txt_pass.Text + "\",");
 sb.Append("\"pid\":\"" + txt_pid.Text + "\",");
-sb.Append("\"email\":\"" + txt_email.Text + "\"");       sb.Append("}");     var sbStr = sb.ToString();
+sb.Append("\"email\":\"" + txt_email.Text + "\"");       sb.Append("}");
    // The parsed reply replaces the shared RegisterReply. A reply that isn't JSON throws here and
    // ends in the error box.
-   Bootstrapper.RegisterReply = JObject.Parse(await Bootstrapper.SendApiRequestAsync("register", sbStr, 1, 1000));  JObject jresult = Bootstrapper.RegisterReply;
+   Bootstrapper.RegisterReply = JObject.Parse(await Bootstrapper.SendApiRequestAsync("register", sb.ToString(), 1, 1000));  JObject jresult = Bootstrapper.RegisterReply;
 // A missing "status" counts as failure.
 if (Bootstrapper.GetTokenValue<bool>(jresult, "status", false))
 { Bootstrapper.ShowMessageBox("ok", Bootstrapper.GetTokenValue<string>(jresult, "msg", "")); }else
