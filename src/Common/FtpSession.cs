@@ -178,7 +178,7 @@ namespace Common
             }
             catch
             {
-                // 退出时远端可能已经关闭连接，这里不需要把清理失败冒泡给玩家
+                // The server may already have closed the connection; a failed quit is not the player's concern.
             }
             finally
             {

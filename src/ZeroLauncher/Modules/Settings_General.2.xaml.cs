@@ -16,7 +16,7 @@ using Path = System.IO.Path;
 namespace ZeroLauncher.Modules
 {
     /// <summary>
-    /// Settings_General.xaml 的互動邏輯
+    /// Interaction logic for Settings_General.2.xaml
     /// </summary>
     public partial class Settings_General : Window
     {
@@ -100,7 +100,7 @@ namespace ZeroLauncher.Modules
             return Convert.ToBoolean(Convert.ToInt32(AppHelper.ReadIniValue(section, key, StringTable.Resource48(), IniPath, flag)));
         }
 
-        // 自適應字體大小
+        // Theme fonts, colours and images for every control in the visual tree
         private void ApplyControlTheme(DependencyObject dpo)
         {
             for (var i = 0; i < VisualTreeHelper.GetChildrenCount(dpo); i++)
@@ -146,7 +146,7 @@ namespace ZeroLauncher.Modules
             }
         }
 
-        //* 泛用按鈕處理
+        //* Shared handling of the tab buttons
         private void Dbtn(object btn, object grd = null)
         {
             ((Image)TabGeneralButton.Template.FindName(StringTable.Resource14(), TabGeneralButton)).Visibility = Visibility.Collapsed;
@@ -162,7 +162,7 @@ namespace ZeroLauncher.Modules
                 (_mBtn.Template.FindName(StringTable.Resource14(), _mBtn) as Image).Visibility = Visibility.Visible;
             }
 
-            //*隱藏所有選項區
+            //* Hide every options panel
             GeneralPanel.Visibility = Visibility.Collapsed;
             AdvancedPanel.Visibility = Visibility.Collapsed;
             AboutPanel.Visibility = Visibility.Collapsed;
@@ -227,12 +227,12 @@ namespace ZeroLauncher.Modules
             // their style only from those calls.
             ApplyControlTheme(this);
 
-            //* UI框架設計
+            //* Window frame
             Background = null;
             Width = (int)AppHelper.Captions[StringTable.Resource103()][StringTable.Resource5()];
             Height = (int)AppHelper.Captions[StringTable.Resource103()][StringTable.Resource6()];
 
-            //* 背景
+            //* Background
             MediaHelper.LoadImage(BackgroundBrush, (string)AppHelper.Captions[StringTable.Resource103()][StringTable.Resource87()], false);
 
             ButtonDesign(CancelButton, StringTable.Resource121());
@@ -260,7 +260,7 @@ namespace ZeroLauncher.Modules
 
             LanguageCombo.ItemsSource = keyValuePairs;
             LanguageCombo.DisplayMemberPath = StringTable.Resource130();
-            LanguageCombo.SelectedValuePath = StringTable.Resource131();      // 對應的 code 值
+            LanguageCombo.SelectedValuePath = StringTable.Resource131();      // the matching code value
 
             ItemsLabel.Content = AppHelper.Translate(StringTable.Resource132());
             ValueLabel.Content = AppHelper.Translate(StringTable.Resource133());
