@@ -27,7 +27,7 @@ namespace MediaHelpers
     {
         public static readonly string UserAgent = StringTable.Resource245();
 
-        public static readonly string ProductVersion = StringTable.Resource49();
+        public static readonly string UserConfigKeyPath = StringTable.Resource49();
 
         public static readonly string BaseDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
 
@@ -59,17 +59,17 @@ namespace MediaHelpers
 
         public static string ApiUrl;
 
-        public static string CachedValue;
+        public static string PatchesUrl;
 
-        public static string DisplayName;
+        public static string CrcUrl;
 
-        public static string StatusText;
+        public static string NewsUrl;
 
         private static MediaPlayer music = new MediaPlayer();
 
-        public static Newtonsoft.Json.Linq.JObject ErrorMessages, Labels, Credentials, Translations, Captions, Resources;
+        public static JObject ServerConfig, RegisterReply, Credentials, Translations, Captions, ProfileConfig;
 
-        public static JArray Languages;
+        public static JArray Banners;
 
         [DllImport("kernel32")]
         private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);

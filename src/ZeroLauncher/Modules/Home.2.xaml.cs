@@ -52,7 +52,7 @@ namespace ZeroLauncher.Modules
 				string tempFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), StringTable.Resource295());
 				var env = await CoreWebView2Environment.CreateAsync(null, tempFolder, null);
 				await this.WebView.EnsureCoreWebView2Async(env);
-				this.WebView.Source = new System.Uri(AppHelper.StatusText);
+				this.WebView.Source = new System.Uri(AppHelper.NewsUrl);
 			}
 			catch (Exception ex)
 			{
@@ -259,19 +259,19 @@ namespace ZeroLauncher.Modules
 			}
 
 			// VisibleMode
-			if ((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource35()] == StringTable.Resource36() || (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource35()] == StringTable.Resource37())
+			if ((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource35()] == StringTable.Resource36() || (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource35()] == StringTable.Resource37())
 				((JObject)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()]).Remove(StringTable.Resource38());
 				
-			if ((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource39()] == StringTable.Resource36() || (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource39()] == StringTable.Resource37())
+			if ((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource39()] == StringTable.Resource36() || (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource39()] == StringTable.Resource37())
 				((JObject)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()]).Remove(StringTable.Resource40());
 			
-			if ((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource41()] == StringTable.Resource36() || (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource41()] == StringTable.Resource37())
+			if ((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource41()] == StringTable.Resource36() || (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource41()] == StringTable.Resource37())
 				((JObject)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()]).Remove(StringTable.Resource42());
 				
-			if ((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource43()] == StringTable.Resource36() || (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource43()] == StringTable.Resource37())
+			if ((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource43()] == StringTable.Resource36() || (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource43()] == StringTable.Resource37())
 				((JObject)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()]).Remove(StringTable.Resource44());
 			
-			if ((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource45()] == StringTable.Resource46())
+			if ((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource45()] == StringTable.Resource46())
 			{
 				RunAtStartupCheckBox.IsChecked = Convert.ToBoolean(Convert.ToInt32(AppHelper.GetConfigValue(StringTable.Resource47(), StringTable.Resource48())));
 			}
@@ -280,10 +280,10 @@ namespace ZeroLauncher.Modules
 				RunAtStartupCheckBox.IsChecked = Convert.ToBoolean(Convert.ToInt32(AppHelper.ReadRegistryValue(StringTable.Resource49(), StringTable.Resource47(), StringTable.Resource48())));
 			}
 
-			if ((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource50()] == StringTable.Resource36() || (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource50()] == StringTable.Resource37())
+			if ((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource50()] == StringTable.Resource36() || (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource50()] == StringTable.Resource37())
 				((JObject)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()]).Remove(StringTable.Resource51());
 			
-			if (!(bool)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource52()])
+			if (!(bool)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource52()])
 			   ClosePanelButton.Visibility = Visibility.Hidden;
 			   
 			//Progressbar Region 1
@@ -300,10 +300,10 @@ namespace ZeroLauncher.Modules
 			MediaHelper.LoadImage(CrcProgressFillImage, (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource54()][StringTable.Resource13()], false);
 			MediaHelper.LoadImage(CrcProgressBrush, (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource54()][StringTable.Resource13()], false);
 			
-			VersionLabel.Content = (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource55()];
-			Title = (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource55()];
+			VersionLabel.Content = (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource55()];
+			Title = (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource55()];
 			
-			if (!Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource56()]))
+			if (!Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource56()]))
 			{
 				PreviewImage.Visibility = Visibility.Hidden;
 			}
@@ -313,11 +313,11 @@ namespace ZeroLauncher.Modules
 		
         private async void init()
         {
-            if (Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource56()]))
+            if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource56()]))
             {
                 newsImg = 1;
-                var totalImagenes = Convert.ToInt32((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource297()]);
-                var totalImages = Enumerable.Count<JToken>(AppHelper.Languages);
+                var totalImagenes = Convert.ToInt32((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource297()]);
+                var totalImages = Enumerable.Count<JToken>(AppHelper.Banners);
                 newsImgLoop = true;
 
                 while (newsImgLoop)
@@ -387,7 +387,7 @@ namespace ZeroLauncher.Modules
 			try
 			{
 				DateTime currentDateUTC = DateTime.UtcNow;
-				int offsetHours = (int)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource74()];
+				int offsetHours = (int)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource74()];
 				currentDateUTC = currentDateUTC.AddHours(offsetHours);
 				string formattedDate = currentDateUTC.ToString(StringTable.Resource75());
 				ClockLabel.Content = formattedDate;
@@ -403,7 +403,7 @@ namespace ZeroLauncher.Modules
         {
             try
             {
-                string imagePath = (string)AppHelper.Languages[newsImg_value - 1][StringTable.Resource77()];
+                string imagePath = (string)AppHelper.Banners[newsImg_value - 1][StringTable.Resource77()];
                 MediaHelper.LoadImage(PreviewImage, imagePath, true);
             }
             catch
@@ -420,7 +420,7 @@ namespace ZeroLauncher.Modules
 				descargas_crc_total = 0;
 				descargas_crc_completas = 0;
 				
-				JObject crc_files = AppHelper.ErrorMessages[StringTable.Resource312()] as JObject;
+				JObject crc_files = AppHelper.ServerConfig[StringTable.Resource312()] as JObject;
 				if (crc_files == null) {
 					FinishedUpdate();
 					return;
@@ -447,10 +447,10 @@ namespace ZeroLauncher.Modules
 					FinishedUpdate();
 					return;
 				}
-				var game_file = AppHelper.ErrorMessages[StringTable.Resource34()]?[StringTable.Resource80()];
+				var game_file = AppHelper.ServerConfig[StringTable.Resource34()]?[StringTable.Resource80()];
 
 				if (game_file != null && AppHelper.IsProcessRunning(Path.Combine(AppHelper.BaseDirectory, game_file.ToString()).ToString())) {
-					throw new Exception(string.Format(AppHelper.Translate(StringTable.Resource313()), AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource80()]));
+					throw new Exception(string.Format(AppHelper.Translate(StringTable.Resource313()), AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource80()]));
 				}
 
 				using (WebClient webClient = new WebClient())
@@ -470,7 +470,7 @@ namespace ZeroLauncher.Modules
 						if (!System.IO.Directory.Exists(directory))
 							System.IO.Directory.CreateDirectory(directory);
 						
-						Uri uri = new Uri(string.Concat(AppHelper.DisplayName, newfilegz));
+						Uri uri = new Uri(string.Concat(AppHelper.CrcUrl, newfilegz));
 
 						await webClient.DownloadFileTaskAsync(uri, cacheFile);
 					}
@@ -535,14 +535,14 @@ namespace ZeroLauncher.Modules
 				descargas_upd_completas = 0;
 				
 				//CHECK Version
-				var servidor_gameversion = Convert.ToInt32((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource319()]);
+				var servidor_gameversion = Convert.ToInt32((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource319()]);
 				string local_version_file = System.IO.Path.Combine(AppHelper.DataDirectory, StringTable.Resource71());
 				var local_version_game = System.IO.File.Exists(local_version_file) ? Convert.ToInt32(AppHelper.ReadAllText(local_version_file)) : 0;
 
 				if (servidor_gameversion > local_version_game)
 				{
-					if (AppHelper.IsProcessRunning(System.IO.Path.Combine(AppHelper.BaseDirectory, (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource80()]))) {
-						throw new Exception(string.Format(AppHelper.Translate(StringTable.Resource313()), (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource80()]));
+					if (AppHelper.IsProcessRunning(System.IO.Path.Combine(AppHelper.BaseDirectory, (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource80()]))) {
+						throw new Exception(string.Format(AppHelper.Translate(StringTable.Resource313()), (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource80()]));
 					}
 					SetStatus(AppHelper.Translate(StringTable.Resource320()));
 
@@ -565,7 +565,7 @@ namespace ZeroLauncher.Modules
 							
 							SetStatus(string.Format(AppHelper.Translate(StringTable.Resource316()), string.Concat(StringTable.Resource70(), descargas_upd_actual.ToString())));
 							
-							var host_link = string.Format(StringTable.Resource322(), AppHelper.CachedValue, descargas_upd_actual);
+							var host_link = string.Format(StringTable.Resource322(), AppHelper.PatchesUrl, descargas_upd_actual);
 							var newfilegz = System.IO.Path.Combine(AppHelper.UpdateStagingDirectory, string.Format(StringTable.Resource64(), descargas_upd_actual));
 							
 							Uri uri = new Uri(host_link);
@@ -586,7 +586,7 @@ namespace ZeroLauncher.Modules
 						UpdatePercentLabel.Content = StringTable.Resource318();
 						CrcPercentLabel.Content = StringTable.Resource318();
 						
-						if (Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource323()]))
+						if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource323()]))
 						{
 							SetStatus(AppHelper.Translate(StringTable.Resource324()));
 							Dispatcher.InvokeAsync(new Func<Task>(CrcRetryDelay));
@@ -600,7 +600,7 @@ namespace ZeroLauncher.Modules
 				else
 				{
 					if (servidor_gameversion == local_version_game) {
-						if (Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource323()]))
+						if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource323()]))
 						{
 							SetStatus(AppHelper.Translate(StringTable.Resource324()));
 							Dispatcher.InvokeAsync(new Func<Task>(CrcStartDelay));
@@ -608,7 +608,7 @@ namespace ZeroLauncher.Modules
 							FinishedUpdate();
 						}
 					} else {
-						System.IO.File.WriteAllText(System.IO.Path.Combine(AppHelper.DataDirectory, StringTable.Resource71()), (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource325()]);
+						System.IO.File.WriteAllText(System.IO.Path.Combine(AppHelper.DataDirectory, StringTable.Resource71()), (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource325()]);
 						StartUpdateFiles();
 					}
 				}
@@ -712,7 +712,7 @@ namespace ZeroLauncher.Modules
 		
 		private void FinishedUpdate()
         {
-            _mutex = new System.Threading.Mutex(true, (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource57()], out _firstInstance);
+            _mutex = new System.Threading.Mutex(true, (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource57()], out _firstInstance);
             SetStatus(AppHelper.Translate(StringTable.Resource58()));
             LaunchButton.IsEnabled = true;
         }
@@ -752,7 +752,7 @@ namespace ZeroLauncher.Modules
 
 		private async Task ForceExitDelay()
 		{
-			await Task.Delay(Convert.ToInt32((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource292()]) * 1000);
+			await Task.Delay(Convert.ToInt32((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource292()]) * 1000);
 			Application.Current.Dispatcher.Invoke(CloseGame);
 		}
 
@@ -773,25 +773,25 @@ namespace ZeroLauncher.Modules
 			try
 			{
 				SetStatus(AppHelper.Translate(StringTable.Resource298()));
-				if (Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource299()]))
+				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource299()]))
 				{
 					newsImgTimer.Tick += Timer_Tick;
 					newsImgTimer.Interval = 100;
 					newsImgTimer.Start();
 				}
-				if (Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource300()]))
+				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource300()]))
 				{
-					await PingPort((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource301()], (int)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource302()], PingLabelOne, (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()][StringTable.Resource303()][StringTable.Resource304()], (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()][StringTable.Resource303()][StringTable.Resource305()], 1000);
-					await PingPort((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource306()], (int)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource307()], PingLabelTwo, (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()][StringTable.Resource308()][StringTable.Resource304()], (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()][StringTable.Resource308()][StringTable.Resource305()], 1000);
+					await PingPort((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource301()], (int)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource302()], PingLabelOne, (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()][StringTable.Resource303()][StringTable.Resource304()], (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()][StringTable.Resource303()][StringTable.Resource305()], 1000);
+					await PingPort((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource306()], (int)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource307()], PingLabelTwo, (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()][StringTable.Resource308()][StringTable.Resource304()], (string)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource7()][StringTable.Resource308()][StringTable.Resource305()], 1000);
 				}
-				if (Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource56()]))
+				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource56()]))
 				{
 					init();
 				}
-				if (Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource309()]))
+				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource309()]))
 				{
 					SetStatus(AppHelper.Translate(StringTable.Resource310()));
-					AppHelper.ShowMessage(StringTable.Resource226(), (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource311()]);
+					AppHelper.ShowMessage(StringTable.Resource226(), (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource311()]);
 				}
 				else
 				{
@@ -828,37 +828,37 @@ namespace ZeroLauncher.Modules
 		private void RegisterButton_Click(object sender, RoutedEventArgs e)
 		{
 			AppHelper.PlaySound((string)AppHelper.Captions[StringTable.Resource78()][StringTable.Resource79()]);
-			Process.Start((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource50()]);
+			Process.Start((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource50()]);
 		}
 
 		private void WebsiteButton_Click(object sender, RoutedEventArgs e)
 		{
 			AppHelper.PlaySound((string)AppHelper.Captions[StringTable.Resource78()][StringTable.Resource79()]);
-			Process.Start((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource35()]);
+			Process.Start((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource35()]);
 		}
 
 		private void ForumButton_Click(object sender, RoutedEventArgs e)
 		{
 			AppHelper.PlaySound((string)AppHelper.Captions[StringTable.Resource78()][StringTable.Resource79()]);
-			Process.Start((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource39()]);
+			Process.Start((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource39()]);
 		}
 
 		private void WikiButton_Click(object sender, RoutedEventArgs e)
 		{
 			AppHelper.PlaySound((string)AppHelper.Captions[StringTable.Resource78()][StringTable.Resource79()]);
-			Process.Start((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource41()]);
+			Process.Start((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource41()]);
 		}
 
 		private void YoutubeButton_Click(object sender, RoutedEventArgs e)
 		{
 			AppHelper.PlaySound((string)AppHelper.Captions[StringTable.Resource78()][StringTable.Resource79()]);
-			Process.Start((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource43()]);
+			Process.Start((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource43()]);
 		}
 
 		private void RunAtStartupCheckBox_Click(object sender, RoutedEventArgs e)
 		{
 			AppHelper.PlaySound((string)AppHelper.Captions[StringTable.Resource78()][StringTable.Resource79()]);
-			if ((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource45()] == StringTable.Resource46())
+			if ((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource45()] == StringTable.Resource46())
 			{
 				AppHelper.SetConfigValue(StringTable.Resource47(), Convert.ToInt32(RunAtStartupCheckBox.IsChecked).ToString());
 				return;
@@ -884,7 +884,7 @@ namespace ZeroLauncher.Modules
 		{
 			try
 			{
-				string gamePath = System.IO.Path.Combine(AppHelper.BaseDirectory, (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource80()]);
+				string gamePath = System.IO.Path.Combine(AppHelper.BaseDirectory, (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource80()]);
 				Process.Start(new ProcessStartInfo
 				{
 					FileName = gamePath,
@@ -892,7 +892,7 @@ namespace ZeroLauncher.Modules
 					UseShellExecute = true,
 					CreateNoWindow = false
 				});
-				if (Convert.ToBoolean((string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource81()]) || (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource81()] == StringTable.Resource82() || (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource81()] == StringTable.Resource83())
+				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource81()]) || (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource81()] == StringTable.Resource82() || (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource81()] == StringTable.Resource83())
 				{
 					newsImgLoop = false;
 					WindowState = WindowState.Minimized;

@@ -171,14 +171,14 @@ namespace ZeroLauncher.Modules
                                     stringBuilder.Append(ZR.Resource337());
                                     string content = stringBuilder.ToString();
                                     string str = await AppHelper.SendRequestAsync(ZR.Resource338(), content);
-                                    // The parsed reply replaces the shared AppHelper.Labels. Its
+                                    // The parsed reply replaces the shared AppHelper.RegisterReply. Its
                                     // flag chooses between showing the server's text as a notice
                                     // and throwing it into the catch as an error.
-                                    AppHelper.Labels = JObject.Parse(str);
-                                    if (Convert.ToBoolean(AppHelper.Labels[ZR.Resource233()]))
-                                        AppHelper.ShowMessage(ZR.Resource224(), (string)AppHelper.Labels[ZR.Resource235()]);
-                                    else if (!Convert.ToBoolean(AppHelper.Labels[ZR.Resource233()]))
-                                        throw new Exception((string)AppHelper.Labels[ZR.Resource235()]);
+                                    AppHelper.RegisterReply = JObject.Parse(str);
+                                    if (Convert.ToBoolean(AppHelper.RegisterReply[ZR.Resource233()]))
+                                        AppHelper.ShowMessage(ZR.Resource224(), (string)AppHelper.RegisterReply[ZR.Resource235()]);
+                                    else if (!Convert.ToBoolean(AppHelper.RegisterReply[ZR.Resource233()]))
+                                        throw new Exception((string)AppHelper.RegisterReply[ZR.Resource235()]);
                                     // The button is re-enabled here because returning skips the
                                     // catch.
                                     this.SubmitButton.IsEnabled = true;

@@ -54,14 +54,14 @@ namespace ZeroLauncher.Modules
         {
             // Looked up again on every access, so the checks in Window_Loaded, SaveButton_Click
             // and TabAdvancedButton_Click each read it afresh.
-            get { return (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource45()]; }
+            get { return (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource45()]; }
         }
 
         private static string ExecutablePath
         {
             // Used as a registry value name by both the load and the save path, so it must resolve
             // to the same string each time.
-            get { return Path.Combine(AppHelper.BaseDirectory, (string)AppHelper.ErrorMessages[StringTable.Resource34()][StringTable.Resource80()]); }
+            get { return Path.Combine(AppHelper.BaseDirectory, (string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource80()]); }
         }
 
         private static string IniPath
@@ -249,7 +249,7 @@ namespace ZeroLauncher.Modules
 
             // Each entry supplies a display name and an int code. Duplicate codes make
             // SelectedValue pick the first match.
-            foreach (JObject jo in (JArray)AppHelper.Resources[StringTable.Resource127()])
+            foreach (JObject jo in (JArray)AppHelper.ProfileConfig[StringTable.Resource127()])
             {
                 string cnt = (string)jo[StringTable.Resource128()];
 
@@ -305,8 +305,8 @@ namespace ZeroLauncher.Modules
             LocationCombo.Items.Add(StringTable.Resource151());
             // LocationCombo is editable, so a stored text shows even when it matches none of the
             // three items. SaveGeneralSettings writes back whatever text is there.
-            LocationCombo.Text = AppHelper.ReadRegistryValue(AppHelper.ProductVersion, StringTable.Resource152(),
-                (string)AppHelper.ErrorMessages[StringTable.Resource153()]);
+            LocationCombo.Text = AppHelper.ReadRegistryValue(AppHelper.UserConfigKeyPath, StringTable.Resource152(),
+                (string)AppHelper.ServerConfig[StringTable.Resource153()]);
 
             ApplyFontStyle(WindowModeLabel, StringTable.Resource124());
             ApplyFontStyle(CustomLabel, StringTable.Resource104());
