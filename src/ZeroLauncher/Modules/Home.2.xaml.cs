@@ -100,12 +100,6 @@ namespace ZeroLauncher.Modules
                         element.Margin = new Thickness((int)key_var[StringTable.Resource9()], (int)key_var[StringTable.Resource10()], 0, 0);
                     }
 
-                    // Margin
-                    if (key_var.ContainsKey(StringTable.Resource9()))
-                    {
-                        element.Margin = new Thickness((int)key_var[StringTable.Resource9()], (int)key_var[StringTable.Resource10()], 0, 0);
-                    }
-
                     // Images Control
                     Control LoadimageControl = element as Control;
                     if (LoadimageControl != null && LoadimageControl.Template != null)
@@ -317,7 +311,7 @@ namespace ZeroLauncher.Modules
             {
                 newsImg = 1;
                 var totalImagenes = Convert.ToInt32((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource297()]);
-                var totalImages = Enumerable.Count<JToken>(AppHelper.Banners);
+                var totalImages = AppHelper.Banners.Count();
                 newsImgLoop = true;
 
                 while (newsImgLoop)
@@ -428,7 +422,7 @@ namespace ZeroLauncher.Modules
 
 				foreach (var key in crc_files)
 				{
-					var nombre_key = key.Key.ToString();
+					var nombre_key = key.Key;
 					var valor_key = (key.Value).ToString();
 
 					if (!IsInsideBaseDirectory(System.IO.Path.Combine(AppHelper.BaseDirectory, nombre_key)))
@@ -442,14 +436,14 @@ namespace ZeroLauncher.Modules
 					}
 				}
 
-				if (((JObject)registro).Count == 0)
+				if (registro.Count == 0)
 				{
 					FinishedUpdate();
 					return;
 				}
 				var game_file = AppHelper.ServerConfig[StringTable.Resource34()]?[StringTable.Resource80()];
 
-				if (game_file != null && AppHelper.IsProcessRunning(Path.Combine(AppHelper.BaseDirectory, game_file.ToString()).ToString())) {
+				if (game_file != null && AppHelper.IsProcessRunning(Path.Combine(AppHelper.BaseDirectory, game_file.ToString()))) {
 					throw new Exception(string.Format(AppHelper.Translate(StringTable.Resource313()), AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource80()]));
 				}
 
@@ -464,8 +458,8 @@ namespace ZeroLauncher.Modules
 					{
 						SetStatus(string.Format(AppHelper.Translate(StringTable.Resource316()), resultado.Key));
 						
-						var newfilegz = resultado.Key.ToString().Replace(StringTable.Resource230(), StringTable.Resource65());
-						var cacheFile = System.IO.Path.Combine(AppHelper.BaseDirectory, resultado.Key.ToString());
+						var newfilegz = resultado.Key.Replace(StringTable.Resource230(), StringTable.Resource65());
+						var cacheFile = System.IO.Path.Combine(AppHelper.BaseDirectory, resultado.Key);
 						string directory = System.IO.Path.GetDirectoryName(cacheFile);
 						if (!System.IO.Directory.Exists(directory))
 							System.IO.Directory.CreateDirectory(directory);

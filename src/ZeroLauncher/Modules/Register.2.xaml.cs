@@ -33,24 +33,22 @@ namespace ZeroLauncher.Modules
                 if (FindName(name) is FrameworkElement element)
                 {
                     if (settings.ContainsKey(ZR.Resource5()))
-                        element.Width = (double)(int)settings[ZR.Resource5()];
+                        element.Width = (int)settings[ZR.Resource5()];
                     if (settings.ContainsKey(ZR.Resource6()))
-                        element.Height = (double)(int)settings[ZR.Resource6()];
+                        element.Height = (int)settings[ZR.Resource6()];
                     // Only left and top are set. The element is aligned top-left, so this places
                     // it at absolute coordinates, and the top value must exist whenever the left
                     // value does.
                     if (settings.ContainsKey(ZR.Resource9()))
-                        element.Margin = new Thickness((double)(int)settings[ZR.Resource9()], (double)(int)settings[ZR.Resource10()], 0.0, 0.0);
-                    if (settings.ContainsKey(ZR.Resource9()))
-                        element.Margin = new Thickness((double)(int)settings[ZR.Resource9()], (double)(int)settings[ZR.Resource10()], 0.0, 0.0);
+                        element.Margin = new Thickness((int)settings[ZR.Resource9()], (int)settings[ZR.Resource10()], 0.0, 0.0);
                     if (element is Control templatedControl && templatedControl.Template != null)
                     {
                         if (settings.ContainsKey(ZR.Resource11()))
-                            MediaHelper.LoadImage((Image)templatedControl.Template.FindName(ZR.Resource12(), (FrameworkElement)templatedControl), (string)settings[ZR.Resource11()], false);
+                            MediaHelper.LoadImage((Image)templatedControl.Template.FindName(ZR.Resource12(), templatedControl), (string)settings[ZR.Resource11()], false);
                         if (settings.ContainsKey(ZR.Resource13()))
-                            MediaHelper.LoadImage((Image)templatedControl.Template.FindName(ZR.Resource14(), (FrameworkElement)templatedControl), (string)settings[ZR.Resource13()], false);
+                            MediaHelper.LoadImage((Image)templatedControl.Template.FindName(ZR.Resource14(), templatedControl), (string)settings[ZR.Resource13()], false);
                         if (settings.ContainsKey(ZR.Resource15()))
-                            MediaHelper.LoadImage((Image)templatedControl.Template.FindName(ZR.Resource16(), (FrameworkElement)templatedControl), (string)settings[ZR.Resource15()], false);
+                            MediaHelper.LoadImage((Image)templatedControl.Template.FindName(ZR.Resource16(), templatedControl), (string)settings[ZR.Resource15()], false);
                     }
                     if (element is Control fontControl)
                     {
@@ -59,26 +57,26 @@ namespace ZeroLauncher.Modules
                         // Accepts anything ColorConverter parses, such as "#FF202020" or a named
                         // colour. Any other text throws.
                         if (settings.ContainsKey(ZR.Resource18()))
-                            fontControl.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)settings[ZR.Resource18()]));
+                            fontControl.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)settings[ZR.Resource18()]));
                         if (settings.ContainsKey(ZR.Resource19()))
                             fontControl.FontFamily = AppHelper.GetFontFamily((string)settings[ZR.Resource19()]);
                     }
                     if (element is Control backgroundControl && settings.ContainsKey(ZR.Resource20()))
-                        backgroundControl.Background = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)settings[ZR.Resource20()]));
+                        backgroundControl.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)settings[ZR.Resource20()]));
                     if (element is TextBox textBox)
                     {
                         if (settings.ContainsKey(ZR.Resource21()))
-                            textBox.BorderBrush = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)settings[ZR.Resource21()]));
+                            textBox.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)settings[ZR.Resource21()]));
                         // One number sets all four sides, so 2 gives a 2,2,2,2 border.
                         if (settings.ContainsKey(ZR.Resource22()))
-                            textBox.BorderThickness = new Thickness((double)(int)settings[ZR.Resource22()], (double)(int)settings[ZR.Resource22()], (double)(int)settings[ZR.Resource22()], (double)(int)settings[ZR.Resource22()]);
+                            textBox.BorderThickness = new Thickness((int)settings[ZR.Resource22()], (int)settings[ZR.Resource22()], (int)settings[ZR.Resource22()], (int)settings[ZR.Resource22()]);
                     }
                     if (element is Border border)
                     {
                         if (settings.ContainsKey(ZR.Resource21()))
-                            border.BorderBrush = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)settings[ZR.Resource21()]));
+                            border.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)settings[ZR.Resource21()]));
                         if (settings.ContainsKey(ZR.Resource22()))
-                            border.BorderThickness = new Thickness((double)(int)settings[ZR.Resource22()], (double)(int)settings[ZR.Resource22()], (double)(int)settings[ZR.Resource22()], (double)(int)settings[ZR.Resource22()]);
+                            border.BorderThickness = new Thickness((int)settings[ZR.Resource22()], (int)settings[ZR.Resource22()], (int)settings[ZR.Resource22()], (int)settings[ZR.Resource22()]);
                     }
                 }
             }
@@ -86,25 +84,25 @@ namespace ZeroLauncher.Modules
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            this.ApplyLayout((DependencyObject)this);
+            this.ApplyLayout(this);
             // Clearing the window background leaves the grid's image brush as the only fill.
-            this.Background = (Brush)null;
-            this.Width = (double)(int)AppHelper.Captions[ZR.Resource86()][ZR.Resource5()];
-            this.Height = (double)(int)AppHelper.Captions[ZR.Resource86()][ZR.Resource6()];
-            MediaHelper.LoadImage((object)this.BackgroundBrush, (string)AppHelper.Captions[ZR.Resource86()][ZR.Resource87()], false);
-            this.UsernameLabel.Content = (object)AppHelper.Translate(ZR.Resource88());
-            this.UsernameHintLabel.Content = (object)AppHelper.Translate(ZR.Resource89());
-            this.PasswordLabel.Content = (object)AppHelper.Translate(ZR.Resource90());
-            this.PasswordHintLabel.Content = (object)AppHelper.Translate(ZR.Resource91());
-            this.EmailLabel.Content = (object)AppHelper.Translate(ZR.Resource92());
-            this.EmailHintLabel.Content = (object)AppHelper.Translate(ZR.Resource93());
-            this.ConfirmLabel.Content = (object)AppHelper.Translate(ZR.Resource94());
-            this.ConfirmHintLabel.Content = (object)AppHelper.Translate(ZR.Resource95());
-            this.LicenseLabel.Content = (object)AppHelper.Translate(ZR.Resource96());
-            this.LicenseHintLabel.Content = (object)AppHelper.Translate(ZR.Resource97());
-            this.CaptchaLabel.Content = (object)AppHelper.Translate(ZR.Resource98());
+            this.Background = null;
+            this.Width = (int)AppHelper.Captions[ZR.Resource86()][ZR.Resource5()];
+            this.Height = (int)AppHelper.Captions[ZR.Resource86()][ZR.Resource6()];
+            MediaHelper.LoadImage(this.BackgroundBrush, (string)AppHelper.Captions[ZR.Resource86()][ZR.Resource87()], false);
+            this.UsernameLabel.Content = AppHelper.Translate(ZR.Resource88());
+            this.UsernameHintLabel.Content = AppHelper.Translate(ZR.Resource89());
+            this.PasswordLabel.Content = AppHelper.Translate(ZR.Resource90());
+            this.PasswordHintLabel.Content = AppHelper.Translate(ZR.Resource91());
+            this.EmailLabel.Content = AppHelper.Translate(ZR.Resource92());
+            this.EmailHintLabel.Content = AppHelper.Translate(ZR.Resource93());
+            this.ConfirmLabel.Content = AppHelper.Translate(ZR.Resource94());
+            this.ConfirmHintLabel.Content = AppHelper.Translate(ZR.Resource95());
+            this.LicenseLabel.Content = AppHelper.Translate(ZR.Resource96());
+            this.LicenseHintLabel.Content = AppHelper.Translate(ZR.Resource97());
+            this.CaptchaLabel.Content = AppHelper.Translate(ZR.Resource98());
             // Six characters, matching the minimum length checked against CaptchaBox on submit.
-            this.CaptchaCodeLabel.Content = (object)AppHelper.GenerateRandomString(6);
+            this.CaptchaCodeLabel.Content = AppHelper.GenerateRandomString(6);
         }
 
         private void OnMouseDown(object sender, MouseButtonEventArgs e)
