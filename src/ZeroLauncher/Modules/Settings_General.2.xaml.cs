@@ -22,14 +22,14 @@ namespace ZeroLauncher.Modules
     {
 
         /// <summary>
-        /// Tab most recently highlighted by Dbtn.
+        /// Tab most recently highlighted by SelectTab.
         /// </summary>
-        private Button _mBtn;
+        private Button _selectedTab;
 
         /// <summary>
-        /// Panel most recently shown by Dbtn.
+        /// Panel most recently shown by SelectTab.
         /// </summary>
-        private Grid _mGrid;
+        private Grid _selectedPanel;
 
         public Settings_General()
         {
@@ -50,7 +50,7 @@ namespace ZeroLauncher.Modules
             return new SolidColorBrush((Color)ColorConverter.ConvertFromString((string)ThemeSection(section)[key]));
         }
 
-        private static string LauncherMode
+        private static string ServerFilesType
         {
             // Looked up again on every access, so the checks in Window_Loaded, SaveButton_Click
             // and TabAdvancedButton_Click each read it afresh.
@@ -147,7 +147,7 @@ namespace ZeroLauncher.Modules
         }
 
         //* Shared handling of the tab buttons
-        private void Dbtn(object btn, object grd = null)
+        private void SelectTab(object btn, object grd = null)
         {
             ((Image)TabGeneralButton.Template.FindName(StringTable.Resource14(), TabGeneralButton)).Visibility = Visibility.Collapsed;
             ((Image)TabAdvancedButton.Template.FindName(StringTable.Resource14(), TabAdvancedButton)).Visibility = Visibility.Collapsed;
@@ -158,8 +158,8 @@ namespace ZeroLauncher.Modules
             // leaves every tab unhighlighted.
             if (btn != null)
             {
-                _mBtn = (Button)btn;
-                (_mBtn.Template.FindName(StringTable.Resource14(), _mBtn) as Image).Visibility = Visibility.Visible;
+                _selectedTab = (Button)btn;
+                (_selectedTab.Template.FindName(StringTable.Resource14(), _selectedTab) as Image).Visibility = Visibility.Visible;
             }
 
             //* Hide every options panel
@@ -171,10 +171,10 @@ namespace ZeroLauncher.Modules
             // offset.
             if (grd != null)
             {
-                _mGrid = (Grid)grd;
-                _mGrid.Margin = new Thickness((int)ThemeSection(StringTable.Resource111())[StringTable.Resource9()],
+                _selectedPanel = (Grid)grd;
+                _selectedPanel.Margin = new Thickness((int)ThemeSection(StringTable.Resource111())[StringTable.Resource9()],
                     (int)ThemeSection(StringTable.Resource111())[StringTable.Resource10()], 0, 0);
-                _mGrid.Visibility = Visibility.Visible;
+                _selectedPanel.Visibility = Visibility.Visible;
             }
         }
 
@@ -239,11 +239,11 @@ namespace ZeroLauncher.Modules
             ButtonDesign(SaveButton, StringTable.Resource122());
             ButtonDesign(HelpButton, StringTable.Resource123());
 
-            ApplyFontStyle(HeaderLabel, StringTable.Resource124());
-            HeaderLabel.Content = AppHelper.Translate(StringTable.Resource125());
+            ApplyFontStyle(UserIdLabel, StringTable.Resource124());
+            UserIdLabel.Content = AppHelper.Translate(StringTable.Resource125());
 
-            ApplyFontStyle(ItemsLabel, StringTable.Resource124());
-            ApplyFontStyle(ValueLabel, StringTable.Resource126());
+            ApplyFontStyle(ResolutionLabel, StringTable.Resource124());
+            ApplyFontStyle(ResolutionHintLabel, StringTable.Resource126());
 
             List<KeyValuePair<string, int>> keyValuePairs = new List<KeyValuePair<string, int>>();
 
@@ -258,54 +258,54 @@ namespace ZeroLauncher.Modules
                 keyValuePairs.Add(new KeyValuePair<string, int>(cnt, val));
             }
 
-            LanguageCombo.ItemsSource = keyValuePairs;
-            LanguageCombo.DisplayMemberPath = StringTable.Resource130();
-            LanguageCombo.SelectedValuePath = StringTable.Resource131();      // the matching code value
+            ResolutionCombo.ItemsSource = keyValuePairs;
+            ResolutionCombo.DisplayMemberPath = StringTable.Resource130();
+            ResolutionCombo.SelectedValuePath = StringTable.Resource131();      // the matching code value
 
-            ItemsLabel.Content = AppHelper.Translate(StringTable.Resource132());
-            ValueLabel.Content = AppHelper.Translate(StringTable.Resource133());
+            ResolutionLabel.Content = AppHelper.Translate(StringTable.Resource132());
+            ResolutionHintLabel.Content = AppHelper.Translate(StringTable.Resource133());
 
-            ApplyFontStyle(SettingLabelOne, StringTable.Resource124());
-            ApplyFontStyle(ModeRadioOne, StringTable.Resource104());
-            ApplyFontStyle(ModeRadioTwo, StringTable.Resource104());
-            ApplyFontStyle(SettingLabelTwo, StringTable.Resource126());
+            ApplyFontStyle(ColorDepthLabel, StringTable.Resource124());
+            ApplyFontStyle(Color16Radio, StringTable.Resource104());
+            ApplyFontStyle(Color32Radio, StringTable.Resource104());
+            ApplyFontStyle(ColorDepthHintLabel, StringTable.Resource126());
 
-            SettingLabelOne.Content = AppHelper.Translate(StringTable.Resource134());
-            SettingLabelTwo.Content = AppHelper.Translate(StringTable.Resource135());
-            CopyFilesCheck.Content = AppHelper.Translate(StringTable.Resource136());
+            ColorDepthLabel.Content = AppHelper.Translate(StringTable.Resource134());
+            ColorDepthHintLabel.Content = AppHelper.Translate(StringTable.Resource135());
+            OpenGLCheck.Content = AppHelper.Translate(StringTable.Resource136());
 
-            ApplyFontStyle(SectionLabelOne, StringTable.Resource104());
-            ApplyFontStyle(SectionLabelTwo, StringTable.Resource126());
+            ApplyFontStyle(SoundLabel, StringTable.Resource104());
+            ApplyFontStyle(SoundHintLabel, StringTable.Resource126());
 
-            SectionLabelOne.Content = AppHelper.Translate(StringTable.Resource137());
-            SectionLabelTwo.Content = AppHelper.Translate(StringTable.Resource138());
-            OptionCheckOne.Content = AppHelper.Translate(StringTable.Resource139());
-            OptionCheckTwo.Content = AppHelper.Translate(StringTable.Resource140());
+            SoundLabel.Content = AppHelper.Translate(StringTable.Resource137());
+            SoundHintLabel.Content = AppHelper.Translate(StringTable.Resource138());
+            SoundEffectsCheck.Content = AppHelper.Translate(StringTable.Resource139());
+            MusicCheck.Content = AppHelper.Translate(StringTable.Resource140());
 
-            ApplyFontStyle(LabelFour, StringTable.Resource104());
-            LabelFour.Content = AppHelper.Translate(StringTable.Resource141());
+            ApplyFontStyle(DepLabel, StringTable.Resource104());
+            DepLabel.Content = AppHelper.Translate(StringTable.Resource141());
 
-            ApplyFontStyle(LabelFive, StringTable.Resource126());
-            LabelFive.Content = AppHelper.Translate(StringTable.Resource142());
+            ApplyFontStyle(DepHintLabel, StringTable.Resource126());
+            DepHintLabel.Content = AppHelper.Translate(StringTable.Resource142());
 
-            RegistryCheck.Content = AppHelper.Translate(StringTable.Resource143());
+            DepCheck.Content = AppHelper.Translate(StringTable.Resource143());
 
-            LabelThree.Content = AppHelper.Translate(StringTable.Resource144());
-            ApplyFontStyle(LabelThree, StringTable.Resource124());
+            GameLanguageLabel.Content = AppHelper.Translate(StringTable.Resource144());
+            ApplyFontStyle(GameLanguageLabel, StringTable.Resource124());
 
-            ThemeCombo.Items.Add(StringTable.Resource145());
-            ThemeCombo.Items.Add(StringTable.Resource146());
-            ThemeCombo.Items.Add(StringTable.Resource147());
+            GameLanguageCombo.Items.Add(StringTable.Resource145());
+            GameLanguageCombo.Items.Add(StringTable.Resource146());
+            GameLanguageCombo.Items.Add(StringTable.Resource147());
 
-            CaptionLabel.Content = AppHelper.Translate(StringTable.Resource148());
-            ApplyFontStyle(CaptionLabel, StringTable.Resource124());
+            LauncherLanguageLabel.Content = AppHelper.Translate(StringTable.Resource148());
+            ApplyFontStyle(LauncherLanguageLabel, StringTable.Resource124());
 
-            LocationCombo.Items.Add(StringTable.Resource149());
-            LocationCombo.Items.Add(StringTable.Resource150());
-            LocationCombo.Items.Add(StringTable.Resource151());
-            // LocationCombo is editable, so a stored text shows even when it matches none of the
+            LauncherLanguageCombo.Items.Add(StringTable.Resource149());
+            LauncherLanguageCombo.Items.Add(StringTable.Resource150());
+            LauncherLanguageCombo.Items.Add(StringTable.Resource151());
+            // LauncherLanguageCombo is editable, so a stored text shows even when it matches none of the
             // three items. SaveGeneralSettings writes back whatever text is there.
-            LocationCombo.Text = AppHelper.ReadRegistryValue(AppHelper.UserConfigKeyPath, StringTable.Resource152(),
+            LauncherLanguageCombo.Text = AppHelper.ReadRegistryValue(AppHelper.UserConfigKeyPath, StringTable.Resource152(),
                 (string)AppHelper.ServerConfig[StringTable.Resource153()]);
 
             ApplyFontStyle(WindowModeLabel, StringTable.Resource124());
@@ -321,11 +321,11 @@ namespace ZeroLauncher.Modules
             ApplyTextStyle(CopyrightText, StringTable.Resource126());
             ApplyTextStyle(WebsiteLink, StringTable.Resource104());
 
-            Dbtn(TabGeneralButton, GeneralPanel);
+            SelectTab(TabGeneralButton, GeneralPanel);
 
-            // Must run after LanguageCombo gets its ItemsSource, because SelectedValue can only
+            // Must run after ResolutionCombo gets its ItemsSource, because SelectedValue can only
             // match an item once the list exists. In the alternate mode LoadAlternateSettings
-            // later replaces the list, the selection and the install path, so those values read
+            // later replaces the list, the selection and the user ID, so those values read
             // here do not survive.
             LoadGeneralSettings();
 
@@ -333,13 +333,13 @@ namespace ZeroLauncher.Modules
             // Advanced tab visible, and the second hides it. Any other mode leaves the tab
             // visible, but TabAdvancedButton_Click shows nothing and AdvancedPanel is never
             // filled.
-            if (LauncherMode == StringTable.Resource155())
+            if (ServerFilesType == StringTable.Resource155())
             {
                 LoadAdvancedSettings();
                 return;
             }
 
-            if (LauncherMode == StringTable.Resource46())
+            if (ServerFilesType == StringTable.Resource46())
             {
                 LoadAlternateSettings();
                 // Hidden keeps the button's layout slot, unlike Collapsed.
@@ -349,24 +349,24 @@ namespace ZeroLauncher.Modules
 
         private void LoadGeneralSettings()
         {
-            InstallPathTextBox.Text = AppHelper.ReadUserRegistryValue(StringTable.Resource156(), StringTable.Resource36());
+            UserIdTextBox.Text = AppHelper.ReadUserRegistryValue(StringTable.Resource156(), StringTable.Resource36());
 
             // A stored number with no matching entry leaves the combo with no selection.
-            LanguageCombo.SelectedValue = Convert.ToInt32(AppHelper.ReadUserRegistryValue(StringTable.Resource157(), StringTable.Resource48()));
+            ResolutionCombo.SelectedValue = Convert.ToInt32(AppHelper.ReadUserRegistryValue(StringTable.Resource157(), StringTable.Resource48()));
 
-            string mode = AppHelper.ReadUserRegistryValue(StringTable.Resource158(), StringTable.Resource48());
+            string colorDepth = AppHelper.ReadUserRegistryValue(StringTable.Resource158(), StringTable.Resource48());
             // Any value other than the two recognised ones leaves both radios as declared in XAML,
             // with neither checked. Saving writes the DWord 1 when the second radio is checked and
             // 0 otherwise.
-            if (mode == StringTable.Resource48())
+            if (colorDepth == StringTable.Resource48())
             {
-                ModeRadioOne.IsChecked = true;
-                ModeRadioTwo.IsChecked = false;
+                Color16Radio.IsChecked = true;
+                Color32Radio.IsChecked = false;
             }
-            else if (mode == StringTable.Resource155())
+            else if (colorDepth == StringTable.Resource155())
             {
-                ModeRadioOne.IsChecked = false;
-                ModeRadioTwo.IsChecked = true;
+                Color16Radio.IsChecked = false;
+                Color32Radio.IsChecked = true;
             }
 
             // Checked when either file is present, so a state with only one of the two files also
@@ -374,30 +374,30 @@ namespace ZeroLauncher.Modules
             if (File.Exists(Path.Combine(AppHelper.BaseDirectory, StringTable.Resource159())) ||
                 File.Exists(Path.Combine(AppHelper.BaseDirectory, StringTable.Resource160())))
             {
-                CopyFilesCheck.IsChecked = true;
+                OpenGLCheck.IsChecked = true;
             }
             else
             {
-                CopyFilesCheck.IsChecked = false;
+                OpenGLCheck.IsChecked = false;
             }
 
-            OptionCheckOne.IsChecked = Convert.ToBoolean(Convert.ToInt32(AppHelper.ReadUserRegistryValue(StringTable.Resource161(), StringTable.Resource48())));
-            OptionCheckTwo.IsChecked = Convert.ToBoolean(Convert.ToInt32(AppHelper.ReadUserRegistryValue(StringTable.Resource162(), StringTable.Resource48())));
+            SoundEffectsCheck.IsChecked = Convert.ToBoolean(Convert.ToInt32(AppHelper.ReadUserRegistryValue(StringTable.Resource161(), StringTable.Resource48())));
+            MusicCheck.IsChecked = Convert.ToBoolean(Convert.ToInt32(AppHelper.ReadUserRegistryValue(StringTable.Resource162(), StringTable.Resource48())));
 
-            string theme = AppHelper.ReadUserRegistryValue(StringTable.Resource163(), StringTable.Resource164());
+            string gameLanguage = AppHelper.ReadUserRegistryValue(StringTable.Resource163(), StringTable.Resource164());
             // The index must follow the item order added in Window_Loaded. Any other stored value
             // leaves SelectedIndex at -1.
-            if (theme == StringTable.Resource164())
+            if (gameLanguage == StringTable.Resource164())
             {
-                ThemeCombo.SelectedIndex = 0;
+                GameLanguageCombo.SelectedIndex = 0;
             }
-            else if (theme == StringTable.Resource165())
+            else if (gameLanguage == StringTable.Resource165())
             {
-                ThemeCombo.SelectedIndex = 1;
+                GameLanguageCombo.SelectedIndex = 1;
             }
-            else if (theme == StringTable.Resource166())
+            else if (gameLanguage == StringTable.Resource166())
             {
-                ThemeCombo.SelectedIndex = 2;
+                GameLanguageCombo.SelectedIndex = 2;
             }
 
             using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(StringTable.Resource167());
@@ -406,40 +406,40 @@ namespace ZeroLauncher.Modules
             // shows checked only when such a value exists, whatever its data.
             if (registryKey != null && registryKey.GetValue(ExecutablePath) != null)
             {
-                RegistryCheck.IsChecked = true;
+                DepCheck.IsChecked = true;
             }
             else
             {
-                RegistryCheck.IsChecked = false;
+                DepCheck.IsChecked = false;
             }
         }
 
         private void LoadAdvancedSettings()
         {
-            WindowModeCombo.Items.Add(StringTable.Resource168());
-            WindowModeCombo.Items.Add(StringTable.Resource169());
-            WindowModeCombo.Items.Add(StringTable.Resource170());
+            MiniMapCombo.Items.Add(StringTable.Resource168());
+            MiniMapCombo.Items.Add(StringTable.Resource169());
+            MiniMapCombo.Items.Add(StringTable.Resource170());
 
-            QualityCombo.Items.Add(StringTable.Resource171());
-            QualityCombo.Items.Add(StringTable.Resource172());
-            QualityCombo.Items.Add(StringTable.Resource173());
-            QualityCombo.Items.Add(StringTable.Resource174());
-            QualityCombo.Items.Add(StringTable.Resource175());
-            QualityCombo.Items.Add(StringTable.Resource176());
-            QualityCombo.Items.Add(StringTable.Resource177());
+            InterfaceCombo.Items.Add(StringTable.Resource171());
+            InterfaceCombo.Items.Add(StringTable.Resource172());
+            InterfaceCombo.Items.Add(StringTable.Resource173());
+            InterfaceCombo.Items.Add(StringTable.Resource174());
+            InterfaceCombo.Items.Add(StringTable.Resource175());
+            InterfaceCombo.Items.Add(StringTable.Resource176());
+            InterfaceCombo.Items.Add(StringTable.Resource177());
 
             ApplyFontStyle(LabelSix, StringTable.Resource124());
             ApplyFontStyle(LabelSeven, StringTable.Resource124());
             ApplyFontStyle(LabelEight, StringTable.Resource124());
 
-            FeatureCheckOne.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource179(), false);
-            FeatureCheckTwo.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource181(), false);
-            FeatureCheckThree.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource182(), false);
-            FeatureCheckFour.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource183(), false);
-            FeatureCheckFive.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource184(), false);
-            FeatureCheckSix.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource185(), false);
-            FeatureCheckSeven.IsChecked = ReadIniFlag(StringTable.Resource186(), StringTable.Resource187(), false);
-            FeatureCheckEight.IsChecked = ReadIniFlag(StringTable.Resource186(), StringTable.Resource188(), false);
+            DisableStaticEffectCheck.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource179(), false);
+            DisableDynamicEffectCheck.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource181(), false);
+            DisableSkillEffectCheck.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource182(), false);
+            DisableGlowEffectCheck.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource183(), false);
+            DisableWingsCheck.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource184(), false);
+            ReduceMemoryCheck.IsChecked = ReadIniFlag(StringTable.Resource178(), StringTable.Resource185(), false);
+            HealthBarPlayerCheck.IsChecked = ReadIniFlag(StringTable.Resource186(), StringTable.Resource187(), false);
+            HealthBarMonsterCheck.IsChecked = ReadIniFlag(StringTable.Resource186(), StringTable.Resource188(), false);
             FeatureCheckNine.IsChecked = ReadIniFlag(StringTable.Resource189(), StringTable.Resource190(), false);
             FeatureCheckTen.IsChecked = ReadIniFlag(StringTable.Resource189(), StringTable.Resource191(), false);
             FeatureCheckEleven.IsChecked = ReadIniFlag(StringTable.Resource189(), StringTable.Resource192(), false);
@@ -448,26 +448,26 @@ namespace ZeroLauncher.Modules
             // The stored number is used directly as an item index. The order of the items added
             // above therefore decides what a saved number means, and inserting or reordering items
             // changes the meaning of existing files.
-            WindowModeCombo.SelectedIndex = Convert.ToInt32(AppHelper.ReadIniValue(StringTable.Resource189(), StringTable.Resource194(), StringTable.Resource46(), IniPath, false));
-            QualityCombo.SelectedIndex = Convert.ToInt32(AppHelper.ReadIniValue(StringTable.Resource195(), StringTable.Resource196(), StringTable.Resource48(), IniPath, true));
-            CustomTextBox.Text = AppHelper.ReadIniValue(StringTable.Resource195(), StringTable.Resource197(), StringTable.Resource198(), IniPath, false);
+            MiniMapCombo.SelectedIndex = Convert.ToInt32(AppHelper.ReadIniValue(StringTable.Resource189(), StringTable.Resource194(), StringTable.Resource46(), IniPath, false));
+            InterfaceCombo.SelectedIndex = Convert.ToInt32(AppHelper.ReadIniValue(StringTable.Resource195(), StringTable.Resource196(), StringTable.Resource48(), IniPath, true));
+            ServerTimeTextBox.Text = AppHelper.ReadIniValue(StringTable.Resource195(), StringTable.Resource197(), StringTable.Resource198(), IniPath, false);
 
-            OptionCheckThree.IsChecked = ReadIniFlag(StringTable.Resource195(), StringTable.Resource199(), false);
-            OptionCheckFour.IsChecked = ReadIniFlag(StringTable.Resource195(), StringTable.Resource200(), false);
-            OptionCheckFive.IsChecked = ReadIniFlag(StringTable.Resource195(), StringTable.Resource219(), false);
-            OptionCheckSix.IsChecked = ReadIniFlag(StringTable.Resource195(), StringTable.Resource201(), true);
-            OptionCheckSeven.IsChecked = ReadIniFlag(StringTable.Resource202(), StringTable.Resource203(), false);
-            OptionCheckEight.IsChecked = ReadIniFlag(StringTable.Resource204(), StringTable.Resource205(), false);
+            DisablePingCheck.IsChecked = ReadIniFlag(StringTable.Resource195(), StringTable.Resource199(), false);
+            CloseMessageBoxCheck.IsChecked = ReadIniFlag(StringTable.Resource195(), StringTable.Resource200(), false);
+            DisableAutoCtrlCheck.IsChecked = ReadIniFlag(StringTable.Resource195(), StringTable.Resource219(), false);
+            WideScreenModeCheck.IsChecked = ReadIniFlag(StringTable.Resource195(), StringTable.Resource201(), true);
+            DiscordShowPresenceCheck.IsChecked = ReadIniFlag(StringTable.Resource202(), StringTable.Resource203(), false);
+            SaveDataCheck.IsChecked = ReadIniFlag(StringTable.Resource204(), StringTable.Resource205(), false);
 
-            ServerTextBox.Text = AppHelper.ReadIniValue(StringTable.Resource204(), StringTable.Resource206(), StringTable.Resource36(), IniPath, false);
-            ServerNameTextBox.Text = AppHelper.ReadIniValue(StringTable.Resource204(), StringTable.Resource207(), StringTable.Resource36(), IniPath, false);
+            AutoLoginUserTextBox.Text = AppHelper.ReadIniValue(StringTable.Resource204(), StringTable.Resource206(), StringTable.Resource36(), IniPath, false);
+            AutoLoginPasswordTextBox.Text = AppHelper.ReadIniValue(StringTable.Resource204(), StringTable.Resource207(), StringTable.Resource36(), IniPath, false);
         }
 
         private void LoadAlternateSettings()
         {
-            LanguageCombo.ItemsSource = null;
+            ResolutionCombo.ItemsSource = null;
 
-            // The int is the stored language code that SaveAlternateSettings writes as text. List
+            // The int is the stored resolution code that SaveAlternateSettings writes as text. List
             // order only affects display.
             List<KeyValuePair<string, int>> keyValuePairs0 = new List<KeyValuePair<string, int>>
             {
@@ -480,25 +480,25 @@ namespace ZeroLauncher.Modules
                 new KeyValuePair<string, int>(StringTable.Resource214(), 6),
             };
 
-            LanguageCombo.ItemsSource = keyValuePairs0;
-            LanguageCombo.DisplayMemberPath = StringTable.Resource130();
-            LanguageCombo.SelectedValuePath = StringTable.Resource131();
+            ResolutionCombo.ItemsSource = keyValuePairs0;
+            ResolutionCombo.DisplayMemberPath = StringTable.Resource130();
+            ResolutionCombo.SelectedValuePath = StringTable.Resource131();
 
             // A code that is not in the list leaves nothing selected.
-            LanguageCombo.SelectedValue = Convert.ToInt32(AppHelper.GetConfigValue(StringTable.Resource215(), StringTable.Resource48()));
+            ResolutionCombo.SelectedValue = Convert.ToInt32(AppHelper.GetConfigValue(StringTable.Resource215(), StringTable.Resource48()));
 
-            InstallPathTextBox.Text = AppHelper.GetConfigValue(StringTable.Resource156(), StringTable.Resource36());
+            UserIdTextBox.Text = AppHelper.GetConfigValue(StringTable.Resource156(), StringTable.Resource36());
         }
 
         private void SaveGeneralSettings()
         {
             using RegistryKey userKey = Registry.CurrentUser.CreateSubKey(StringTable.Resource216());
 
-            userKey.SetValue(StringTable.Resource156(), InstallPathTextBox.Text, RegistryValueKind.ExpandString);
+            userKey.SetValue(StringTable.Resource156(), UserIdTextBox.Text, RegistryValueKind.ExpandString);
             // SelectedValue is the int code of the chosen entry, stored as a DWord.
-            userKey.SetValue(StringTable.Resource157(), LanguageCombo.SelectedValue, RegistryValueKind.DWord);
+            userKey.SetValue(StringTable.Resource157(), ResolutionCombo.SelectedValue, RegistryValueKind.DWord);
 
-            if (ModeRadioTwo.IsChecked.GetValueOrDefault())
+            if (Color32Radio.IsChecked.GetValueOrDefault())
             {
                 userKey.SetValue(StringTable.Resource158(), 1, RegistryValueKind.DWord);
             }
@@ -507,7 +507,7 @@ namespace ZeroLauncher.Modules
                 userKey.SetValue(StringTable.Resource158(), 0, RegistryValueKind.DWord);
             }
 
-            if (CopyFilesCheck.IsChecked.GetValueOrDefault())
+            if (OpenGLCheck.IsChecked.GetValueOrDefault())
             {
                 try
                 {
@@ -537,27 +537,27 @@ namespace ZeroLauncher.Modules
             }
 
             // A null IsChecked is stored as 0.
-            userKey.SetValue(StringTable.Resource161(), Convert.ToInt32(OptionCheckOne.IsChecked), RegistryValueKind.DWord);
-            userKey.SetValue(StringTable.Resource162(), Convert.ToInt32(OptionCheckTwo.IsChecked), RegistryValueKind.DWord);
+            userKey.SetValue(StringTable.Resource161(), Convert.ToInt32(SoundEffectsCheck.IsChecked), RegistryValueKind.DWord);
+            userKey.SetValue(StringTable.Resource162(), Convert.ToInt32(MusicCheck.IsChecked), RegistryValueKind.DWord);
 
-            // An index of -1 matches no branch and leaves the stored theme as it was. That happens
+            // An index of -1 matches no branch and leaves the stored language as it was. That happens
             // when nothing is selected, for example after an unrecognised value at load.
-            if (ThemeCombo.SelectedIndex == 0)
+            if (GameLanguageCombo.SelectedIndex == 0)
             {
                 userKey.SetValue(StringTable.Resource163(), StringTable.Resource164(), RegistryValueKind.ExpandString);
             }
-            else if (ThemeCombo.SelectedIndex == 1)
+            else if (GameLanguageCombo.SelectedIndex == 1)
             {
                 userKey.SetValue(StringTable.Resource163(), StringTable.Resource165(), RegistryValueKind.ExpandString);
             }
-            else if (ThemeCombo.SelectedIndex == 2)
+            else if (GameLanguageCombo.SelectedIndex == 2)
             {
                 userKey.SetValue(StringTable.Resource163(), StringTable.Resource166(), RegistryValueKind.ExpandString);
             }
 
-            userKey.SetValue(StringTable.Resource152(), LocationCombo.Text, RegistryValueKind.ExpandString);
+            userKey.SetValue(StringTable.Resource152(), LauncherLanguageCombo.Text, RegistryValueKind.ExpandString);
 
-            if (RegistryCheck.IsChecked.GetValueOrDefault())
+            if (DepCheck.IsChecked.GetValueOrDefault())
             {
                 using RegistryKey machineKey = Registry.LocalMachine.OpenSubKey(StringTable.Resource167(), true);
                 if (machineKey != null)
@@ -611,39 +611,39 @@ namespace ZeroLauncher.Modules
         {
             // Each section and key pair here must match the one read in LoadAdvancedSettings.
             // Convert.ToInt32 on the boxed bool? gives 1 for true and 0 for false or null.
-            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource179(), Convert.ToInt32(FeatureCheckOne.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource181(), Convert.ToInt32(FeatureCheckTwo.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource182(), Convert.ToInt32(FeatureCheckThree.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource183(), Convert.ToInt32(FeatureCheckFour.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource184(), Convert.ToInt32(FeatureCheckFive.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource185(), Convert.ToInt32(FeatureCheckSix.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource186(), StringTable.Resource187(), Convert.ToInt32(FeatureCheckSeven.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource186(), StringTable.Resource188(), Convert.ToInt32(FeatureCheckEight.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource179(), Convert.ToInt32(DisableStaticEffectCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource181(), Convert.ToInt32(DisableDynamicEffectCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource182(), Convert.ToInt32(DisableSkillEffectCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource183(), Convert.ToInt32(DisableGlowEffectCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource184(), Convert.ToInt32(DisableWingsCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource178(), StringTable.Resource185(), Convert.ToInt32(ReduceMemoryCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource186(), StringTable.Resource187(), Convert.ToInt32(HealthBarPlayerCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource186(), StringTable.Resource188(), Convert.ToInt32(HealthBarMonsterCheck.IsChecked), IniPath);
             AppHelper.WriteIniValue(StringTable.Resource189(), StringTable.Resource190(), Convert.ToInt32(FeatureCheckNine.IsChecked), IniPath);
             AppHelper.WriteIniValue(StringTable.Resource189(), StringTable.Resource191(), Convert.ToInt32(FeatureCheckTen.IsChecked), IniPath);
             AppHelper.WriteIniValue(StringTable.Resource189(), StringTable.Resource192(), Convert.ToInt32(FeatureCheckEleven.IsChecked), IniPath);
             AppHelper.WriteIniValue(StringTable.Resource189(), StringTable.Resource193(), Convert.ToInt32(FeatureCheckTwelve.IsChecked), IniPath);
             // Writes item positions, so these must stay aligned with the item order in
             // LoadAdvancedSettings. -1 is written when nothing is selected.
-            AppHelper.WriteIniValue(StringTable.Resource189(), StringTable.Resource194(), WindowModeCombo.SelectedIndex, IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource196(), QualityCombo.SelectedIndex, IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource197(), CustomTextBox.Text, IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource199(), Convert.ToInt32(OptionCheckThree.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource200(), Convert.ToInt32(OptionCheckFour.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource219(), Convert.ToInt32(OptionCheckFive.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource201(), Convert.ToInt32(OptionCheckSix.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource202(), StringTable.Resource203(), Convert.ToInt32(OptionCheckSeven.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource204(), StringTable.Resource205(), Convert.ToInt32(OptionCheckEight.IsChecked), IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource204(), StringTable.Resource206(), ServerTextBox.Text, IniPath);
-            AppHelper.WriteIniValue(StringTable.Resource204(), StringTable.Resource207(), ServerNameTextBox.Text, IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource189(), StringTable.Resource194(), MiniMapCombo.SelectedIndex, IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource196(), InterfaceCombo.SelectedIndex, IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource197(), ServerTimeTextBox.Text, IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource199(), Convert.ToInt32(DisablePingCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource200(), Convert.ToInt32(CloseMessageBoxCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource219(), Convert.ToInt32(DisableAutoCtrlCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource195(), StringTable.Resource201(), Convert.ToInt32(WideScreenModeCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource202(), StringTable.Resource203(), Convert.ToInt32(DiscordShowPresenceCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource204(), StringTable.Resource205(), Convert.ToInt32(SaveDataCheck.IsChecked), IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource204(), StringTable.Resource206(), AutoLoginUserTextBox.Text, IniPath);
+            AppHelper.WriteIniValue(StringTable.Resource204(), StringTable.Resource207(), AutoLoginPasswordTextBox.Text, IniPath);
         }
 
         private void SaveAlternateSettings()
         {
             // Stored as the text of the int code, which LoadAlternateSettings parses back with
             // Convert.ToInt32.
-            AppHelper.SetConfigValue(StringTable.Resource215(), LanguageCombo.SelectedValue.ToString());
-            AppHelper.SetConfigValue(StringTable.Resource156(), InstallPathTextBox.Text);
+            AppHelper.SetConfigValue(StringTable.Resource215(), ResolutionCombo.SelectedValue.ToString());
+            AppHelper.SetConfigValue(StringTable.Resource156(), UserIdTextBox.Text);
         }
 
         private void DragArea_MouseDown(object sender, MouseButtonEventArgs e)
@@ -673,17 +673,17 @@ namespace ZeroLauncher.Modules
             PlayClickSound();
             try
             {
-                // Runs in every mode, so in the alternate mode the language and install path
+                // Runs in every mode, so in the alternate mode the resolution and user ID
                 // loaded from the app config are also written to the registry. An exception here
                 // skips the mode-specific save below; the message is shown and the window still
                 // closes.
                 SaveGeneralSettings();
 
-                if (LauncherMode == StringTable.Resource155())
+                if (ServerFilesType == StringTable.Resource155())
                 {
                     SaveAdvancedSettings();
                 }
-                else if (LauncherMode == StringTable.Resource46())
+                else if (ServerFilesType == StringTable.Resource46())
                 {
                     SaveAlternateSettings();
                 }
@@ -700,16 +700,16 @@ namespace ZeroLauncher.Modules
         private void TabGeneralButton_Click(object sender, RoutedEventArgs e)
         {
             PlayClickSound();
-            Dbtn(sender, GeneralPanel);
+            SelectTab(sender, GeneralPanel);
         }
 
         private void TabAdvancedButton_Click(object sender, RoutedEventArgs e)
         {
             PlayClickSound();
             // Outside that mode the click plays its sound and changes nothing.
-            if (LauncherMode == StringTable.Resource155())
+            if (ServerFilesType == StringTable.Resource155())
             {
-                Dbtn(sender, AdvancedPanel);
+                SelectTab(sender, AdvancedPanel);
             }
         }
 
@@ -720,7 +720,7 @@ namespace ZeroLauncher.Modules
         private void TabAboutButton_Click(object sender, RoutedEventArgs e)
         {
             PlayClickSound();
-            Dbtn(sender, AboutPanel);
+            SelectTab(sender, AboutPanel);
         }
 
         private void WebsiteLink_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
