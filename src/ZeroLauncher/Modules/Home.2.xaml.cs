@@ -31,7 +31,7 @@ namespace ZeroLauncher.Modules
 		public static int descargas_upd_actual = 0;
 		
 		private static int newsImg = 0;
-		private System.Windows.Forms.Timer newsImgTimer = new System.Windows.Forms.Timer();
+		private System.Windows.Forms.Timer clockTimer = new System.Windows.Forms.Timer();
 		private bool newsImgLoop = false;
 		private System.Threading.Mutex _mutex = null;
 		private bool _firstInstance;
@@ -42,10 +42,10 @@ namespace ZeroLauncher.Modules
             Width = (int)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource5()];
             Height = (int)AppHelper.Captions[StringTable.Resource4()][StringTable.Resource6()];
 			
-			if (AppHelper.IsWebView2Installed()) LoadInMemory();
+			if (AppHelper.IsWebView2Installed()) InitializeWebView2();
         }
 		
-		private async void LoadInMemory() {
+		private async void InitializeWebView2() {
 
 			try
 			{
@@ -305,12 +305,12 @@ namespace ZeroLauncher.Modules
 			dynamic_interfaces(this);
 		}
 		
-        private async void init()
+        private async void StartBannerSlides()
         {
             if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource56()]))
             {
                 newsImg = 1;
-                var totalImagenes = Convert.ToInt32((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource297()]);
+                var intervalSeconds = Convert.ToInt32((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource297()]);
                 var totalImages = AppHelper.Banners.Count();
                 newsImgLoop = true;
 
@@ -322,7 +322,7 @@ namespace ZeroLauncher.Modules
                     {
                         newsImg = 1;
                     }
-                    await Task.Delay(TimeSpan.FromSeconds(totalImagenes));
+                    await Task.Delay(TimeSpan.FromSeconds(intervalSeconds));
                 }
             }
         }
@@ -388,7 +388,7 @@ namespace ZeroLauncher.Modules
 			}
 			catch (Exception ex)
 			{
-				newsImgTimer.Stop();
+				clockTimer.Stop();
 				AppHelper.ShowMessage(StringTable.Resource61(), (StringTable.Resource76() + ex.Message));
 			}
 		}
@@ -406,7 +406,7 @@ namespace ZeroLauncher.Modules
             }
         }
 		
-		private async void StartUpdate()
+		private async void StartCrcCheck()
 		{
 			try
 			{
@@ -687,7 +687,7 @@ namespace ZeroLauncher.Modules
             }
 		}
 
-		private void CloseGame()
+		private void CloseLauncher()
 		{
 			try
 			{
@@ -729,13 +729,13 @@ namespace ZeroLauncher.Modules
 		private async Task CrcRetryDelay()
 		{
 			await Task.Delay(100);
-			StartUpdate();
+			StartCrcCheck();
 		}
 
 		private async Task CrcStartDelay()
 		{
 			await Task.Delay(100);
-			StartUpdate();
+			StartCrcCheck();
 		}
 
 		private async Task UpdateStartDelay()
@@ -747,7 +747,7 @@ namespace ZeroLauncher.Modules
 		private async Task ForceExitDelay()
 		{
 			await Task.Delay(Convert.ToInt32((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource292()]) * 1000);
-			Application.Current.Dispatcher.Invoke(CloseGame);
+			Application.Current.Dispatcher.Invoke(CloseLauncher);
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -769,9 +769,9 @@ namespace ZeroLauncher.Modules
 				SetStatus(AppHelper.Translate(StringTable.Resource298()));
 				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource299()]))
 				{
-					newsImgTimer.Tick += Timer_Tick;
-					newsImgTimer.Interval = 100;
-					newsImgTimer.Start();
+					clockTimer.Tick += Timer_Tick;
+					clockTimer.Interval = 100;
+					clockTimer.Start();
 				}
 				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource300()]))
 				{
@@ -780,7 +780,7 @@ namespace ZeroLauncher.Modules
 				}
 				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource56()]))
 				{
-					init();
+					StartBannerSlides();
 				}
 				if (Convert.ToBoolean((string)AppHelper.ServerConfig[StringTable.Resource34()][StringTable.Resource309()]))
 				{
