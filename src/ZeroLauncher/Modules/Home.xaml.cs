@@ -1355,9 +1355,9 @@ namespace ZeroLauncher.Modules
             });
         }
 
-        private void ApplyProgressBarMode_Stripes(Border bar, TranslateTransform unusedTranslate, List<Color> colors, double speedMs, JObject config)
+        private void ApplyProgressBarMode_Stripes(Border bar, TranslateTransform translate, List<Color> colors, double speedMs, JObject config)
         {
-            unusedTranslate.BeginAnimation(TranslateTransform.XProperty, null);
+            translate.BeginAnimation(TranslateTransform.XProperty, null);
 
             Color stripeColor = colors.Count > 0 ? colors[0] : (Color)ColorConverter.ConvertFromString("#18bfdc");
             Color bgColor = colors.Count > 1 ? colors[1] : Color.FromArgb(90, stripeColor.R, stripeColor.G, stripeColor.B);
