@@ -469,7 +469,7 @@ namespace MediaHelpers
         public static string GetConfigValue(string Key, string def)
         {
             string filePath = Path.Combine(BaseDirectory, StringTable.Resource238());
-            Dictionary<string, string> translations = new Dictionary<string, string>();
+            Dictionary<string, string> entries = new Dictionary<string, string>();
             
             if (File.Exists(filePath))
             {
@@ -477,17 +477,17 @@ namespace MediaHelpers
                 {
                     if (!string.IsNullOrWhiteSpace(line))
                     {
-                        var splitIndex = line.Split(new[] { ':' }, 2);
-                        if (splitIndex.Length == 2)
+                        var parts = line.Split(new[] { ':' }, 2);
+                        if (parts.Length == 2)
                         {
-                            string keyFromFile = splitIndex[0].Trim();
-                            string valueFromFile = splitIndex[1].Trim();
-                            translations[keyFromFile] = valueFromFile;
+                            string keyFromFile = parts[0].Trim();
+                            string valueFromFile = parts[1].Trim();
+                            entries[keyFromFile] = valueFromFile;
                         }
                     }
                 }
 
-                if (translations.TryGetValue(Key, out string value))
+                if (entries.TryGetValue(Key, out string value))
                 {
                     return value;
                 }
@@ -496,7 +496,7 @@ namespace MediaHelpers
             return def;
         }
 
-        public static void SetConfigValue(string Key, string trans)
+        public static void SetConfigValue(string Key, string value)
         {
             string filePath = Path.Combine(BaseDirectory, StringTable.Resource238());
 
@@ -507,10 +507,10 @@ namespace MediaHelpers
             {
                 if (!string.IsNullOrWhiteSpace(lines[i]))
                 {
-                    var splitIndex = lines[i].Split(new[] { ':' }, 2);
-                    if (splitIndex.Length == 2 && splitIndex[0].Trim() == Key)
+                    var parts = lines[i].Split(new[] { ':' }, 2);
+                    if (parts.Length == 2 && parts[0].Trim() == Key)
                     {
-                        lines[i] = Key + StringTable.Resource239() + trans;
+                        lines[i] = Key + StringTable.Resource239() + value;
                         keyFound = true;
                         break;
                     }
@@ -519,7 +519,7 @@ namespace MediaHelpers
 
             if (!keyFound)
             {
-                lines.Add(Key + StringTable.Resource240() + trans);
+                lines.Add(Key + StringTable.Resource240() + value);
             }
 
             File.WriteAllLines(filePath, lines);
